@@ -1,0 +1,65 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using Velleto;
+using SiteBuilder.Global;
+using SiteBuilder.Web.SiteAdmin;
+using SiteBuilder.BLL;
+
+/// <summary>
+/// Security 权限管理类
+/// </summary>
+namespace SiteBuilder.Web.SiteAdmin
+{
+    public class Security
+    {
+        public Security()
+        {
+            ModuleSetup.ModuleInitializer.Initialize();
+        }
+
+        public static void CheckLogin()
+        {
+            HttpSessionState Session = HttpContext.Current.Session;
+            HttpResponse Response = HttpContext.Current.Response;
+
+            if (Session["SiteUserName"] == null)
+            {
+                Response.Cache.SetNoStore();
+                Response.CacheControl = "no-cache";
+                Response.Write("<script>top.location='/admin/login.aspx';</script>");
+                Response.End();
+            }
+        }
+
+        public static void CheckPerm(string perm)
+        {
+            HttpResponse Response = HttpContext.Current.Response;
+            CheckLogin();
+            if (HasPerm(perm) == false)
+            {
+                Response.Cache.SetNoStore();
+                Response.CacheControl = "no-cache";
+                Response.Write("<script>top.location='/admin/login.aspx?msg=没有 " + perm + " 的权限';</script>");
+                Response.End();
+            }
+        }
+
+        public static bool HasPerm(string perm)
+        {
+            HttpSessionState Session = HttpContext.Current.Session;
+            string adminPerms = (Session["SitePerms"] + "");
+            string[] perms = adminPerms.Split(',');
+            bool Result = false;
+            for (int i = 0; i < perms.Length; i++)
+            {
+                if (perms[i].ToLower().Trim() == "sysadm" || perms[i].ToLower().Trim() == perm.ToLower())
+                {
+                    Result = true;
+                    break;
+                }
+            }
+            return Result;
+        }
+    }
+}
