@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 using Velleto;
-using SiteBuilder.Global;
 using SiteBuilder.Web.SiteAdmin;
 
 /// <summary>

@@ -2,9 +2,7 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 using Velleto;
-using SiteBuilder.Global;
 using SiteBuilder.Web.SiteAdmin;
-using SiteBuilder.BLL;
 
 /// <summary>
 /// Security 权限管理类

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Web;
 using Velleto;
 using Velleto.Common;
-using Velleto.Web.UI;
-using SiteBuilder.Global;
 using System.Text.RegularExpressions;
 
 namespace SiteBuilder.Web

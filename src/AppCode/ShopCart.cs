@@ -15,27 +15,19 @@ namespace SiteBuilder.Web
         /// <summary>
         /// Request
         /// </summary>
-        private static HttpRequest Request;
+        private static HttpRequest Request { get { return HttpContext.Current.Request; } }
         /// <summary>
         /// Response
         /// </summary>
-        private static HttpResponse Response;
+        private static HttpResponse Response { get { return HttpContext.Current.Response; } }
         /// <summary>
         /// Server
         /// </summary>
-        private static HttpServerUtility Server;
+        private static HttpServerUtility Server { get { return HttpContext.Current.Server; } }
         /// <summary>
         /// Session
         /// </summary>
-        private static HttpSessionState Session;
-
-        static ShopCart()
-        {
-            Request = HttpContext.Current.Request;
-            Response = HttpContext.Current.Response;
-            Server = HttpContext.Current.Server;
-            Session = HttpContext.Current.Session;
-        }
+        private static HttpSessionState Session { get { return HttpContext.Current.Session; } }
 
         public ShopCart()
         { }

@@ -34,7 +34,7 @@ namespace SiteBuilder.Web
         public static String SendMessage(string mobile, string content)
         {
             // 向72dns发送短信的接口
-            string url = "http://www.72dns.com/smsadmin/Sms_Api.aspx";
+            string url = System.Configuration.ConfigurationManager.AppSettings["SmsApiUrl"] ?? "http://www.72dns.com/smsadmin/Sms_Api.aspx";
             // 72dns给企业的账户编号
             string UserID = SiteInfo.GetString("SmsUserID").Trim();
             // 72dns给企业的账户密码
@@ -98,7 +98,7 @@ namespace SiteBuilder.Web
         public static string GetSumSms()
         {
             // 向72dns发送短信的接口
-            string Url = "http://www.72dns.com/smsadmin/Sms_Api.aspx";
+            string Url = System.Configuration.ConfigurationManager.AppSettings["SmsApiUrl"] ?? "http://www.72dns.com/smsadmin/Sms_Api.aspx";
             // 72dns给企业的账户编号
             string UserID = SiteInfo.GetString("SmsUserID").Trim();
             // 72dns给企业的账户密码

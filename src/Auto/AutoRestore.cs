@@ -1,4 +1,3 @@
-using Velleto.Api;
 using Velleto.Common;
 using Velleto.Db;
 using System;

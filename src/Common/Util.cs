@@ -636,7 +636,7 @@ namespace Velleto.Common
 			string[] excludeStrings=ExcludeStr.Split(',');
 			for(int i=0;i<excludeStrings.Length;i++)
 			{
-				if(fileOrDir.ToLower().IndexOf(excludeStrings[i].Trim().ToLower())>-1)
+				if(fileOrDir.Replace("/","\\").ToLower().IndexOf(excludeStrings[i].Trim().ToLower())>-1)
 				{
 					return true;
 				}
@@ -676,14 +676,14 @@ namespace Velleto.Common
 				foreach(string tmpFile in strFiles)
 				{
 					if(IsExclude(tmpFile,ExcludeStr))continue;
-					File.Copy(tmpFile,Dest +"\\" + tmpFile.Substring(tmpFile.LastIndexOf("\\") + 1));
+					File.Copy(tmpFile,Dest +"\\" + Path.GetFileName(tmpFile));
 				}
 				string[] strDirs = Directory.GetDirectories(Src);
 				foreach(string strDir in strDirs)
 				{	
 					string tmpDir= strDir;
 					if(IsExclude(tmpDir,ExcludeStr))continue;
-					string destDir = Dest + "\\" + strDir.Substring(strDir.LastIndexOf("\\") + 1);
+					string destDir = Dest + "\\" + Path.GetFileName(strDir);
 					CopyFolder(tmpDir,destDir,OverWrite,ExcludeStr);
 				}
 			}

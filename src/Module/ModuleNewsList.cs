@@ -184,7 +184,7 @@ namespace SiteBuilder.Modules
             string where = "tbl_Article.SiteID = " + dataAdapter.WebSiteInfo.GetString("SiteID") + " AND Status = 1 ";
             if (this.Param_ClassID > 0)
             {
-                where += " AND " + dataAdapter.GetClassSql(dataAdapter.GetProductCls(this.Param_ClassID), this.Param_ClassID);
+                where += " AND " + dataAdapter.GetClassSql(dataAdapter.GetNewsCls(this.Param_ClassID), this.Param_ClassID);
             }
 
             if (this.Param_ShowPager > 0)

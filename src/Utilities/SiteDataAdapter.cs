@@ -102,7 +102,7 @@ namespace SiteBuilder.Web
         #region 获取公司简介
         public string GetComIntro(int len)
         {
-            DataTable dt = db.GetData("select top 1 * from tbl_SinglePage " + Common.GetLeftByLang("tbl_SinglePage", "PageID", "PageID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND PageType = " + (int)SinglePageType.Intro + "");
+            DataTable dt = db.GetData("select top 1 * from tbl_SinglePage " + Common.GetLeftByLang("tbl_SinglePage", "PageID", "PageID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND PageType = " + (int)Core.Constants.PageType.Intro + "");
             DataReaderEx drd = new DataReaderEx(dt);
             if (drd.RowCount > 0)
             {
@@ -183,7 +183,7 @@ namespace SiteBuilder.Web
             if (Keyword != "" && Keyword != null)
             {
                 Keyword = Keyword.Replace("'", "''");
-                sql = sql + " AND (leftTB.Name like '%" + Keyword + "%' OR Model like '%" + Keyword + "%' OR Content like '%" + Keyword + "%' OR Color like '%" + Keyword + "%')";
+                sql = sql + " AND (Name like '%" + Keyword + "%' OR Model like '%" + Keyword + "%' OR Content like '%" + Keyword + "%' OR Color like '%" + Keyword + "%')";
             }
             DataTable dt = db.GetData("select * from tbl_Product " + Common.GetLeftByLang("tbl_Product", "ProductID", "ProductID_1") + " where " + sql + " order by ProductID DESC", offset, num);
             List<DataRow> list = new List<DataRow>();
@@ -325,7 +325,7 @@ namespace SiteBuilder.Web
                 Keyword = Keyword.Replace("'", "''");
                 sql = sql + " AND (Name like '%" + Keyword + "%' OR Intro like '%" + Keyword + "%')";
             }
-            DataTable dt = db.GetData("select * from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertlID", "CertlID_1") + " where " + sql + " order by Type DESC", offset, num);
+            DataTable dt = db.GetData("select * from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where " + sql + " order by CertType DESC", offset, num);
             List<DataRow> list = new List<DataRow>();
             foreach (DataRow dr in dt.Rows)
             {
@@ -344,7 +344,7 @@ namespace SiteBuilder.Web
             {
                 string sql = "SiteID = " + SiteInfo.GetString("SiteID");
                 sql += " AND CertID = " + CertID;
-                DataTable dt = db.GetData("select * from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertlID", "CertlID_1") + " where " + sql);
+                DataTable dt = db.GetData("select * from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where " + sql);
                 DataCache[key] = new DataReaderEx(dt);
                 return DataCache[key];
             }
@@ -537,11 +537,11 @@ namespace SiteBuilder.Web
                 }
 
                 int Type = Convert.ToInt32("0" + dt.Rows[i]["Type"]);
-                if (Type == (int)MenuContentType.Home)
+                if (Type == (int)Core.Constants.PageType.Home)
                 {
                     dt.Rows[i]["Url"] = "index.aspx";
                 }
-                else if (Type == (int)MenuContentType.ProductClass)
+                else if (Type == (int)Core.Constants.PageType.Product)
                 {
                     dt.Rows[i]["Url"] = "ProductIndex.aspx";
                     if (ContentID > 0)
@@ -549,7 +549,7 @@ namespace SiteBuilder.Web
                         dt.Rows[i]["Url"] = "ProductList-" + ContentID + ".aspx";
                     }
                 }
-                else if (Type == (int)MenuContentType.ArticleClass)
+                else if (Type == (int)Core.Constants.PageType.Article)
                 {
                     dt.Rows[i]["Url"] = "NewsIndex.aspx";
                     if (ContentID > 0)
@@ -557,7 +557,7 @@ namespace SiteBuilder.Web
                         dt.Rows[i]["Url"] = "NewsList-" + ContentID + ".aspx";
                     }
                 }
-                else if (Type == (int)MenuContentType.DownClass)
+                else if (Type == (int)Core.Constants.PageType.Download)
                 {
                     dt.Rows[i]["Url"] = "DownIndex.aspx";
                     if (ContentID > 0)
@@ -565,44 +565,44 @@ namespace SiteBuilder.Web
                         dt.Rows[i]["Url"] = "DownList-" + ContentID + ".aspx";
                     }
                 }
-                else if (Type == (int)MenuContentType.GuestBook)
+                else if (Type == (int)Core.Constants.PageType.GuestBook)
                 {
                     dt.Rows[i]["Url"] = "GuestBookIndex.aspx";
                 }
-                else if (Type == (int)MenuContentType.Intro)
+                else if (Type == (int)Core.Constants.PageType.Intro)
                 {
                     dt.Rows[i]["Url"] = "Intro.aspx";
                 }
-                else if (Type == (int)MenuContentType.Contact)
+                else if (Type == (int)Core.Constants.PageType.ContactInfo)
                 {
                     dt.Rows[i]["Url"] = "Contact.aspx";
                 }
-                else if (Type == (int)MenuContentType.Culture)
+                else if (Type == (int)Core.Constants.PageType.Culture)
                 {
                     dt.Rows[i]["Url"] = "Culture.aspx";
                 }
-                else if (Type == (int)MenuContentType.Histology)
+                else if (Type == (int)Core.Constants.PageType.Histology)
                 {
                     dt.Rows[i]["Url"] = "Histology.aspx";
                 }
-                else if (Type == (int)MenuContentType.Growth)
+                else if (Type == (int)Core.Constants.PageType.Growth)
                 {
                     dt.Rows[i]["Url"] = "Growth.aspx";
                 }
 
-                else if (Type == (int)MenuContentType.Qualification)
+                else if (Type == (int)Core.Constants.PageType.Qualification)
                 {
                     dt.Rows[i]["Url"] = "Qualification.aspx";
                 }
-                else if (Type == (int)MenuContentType.Certificate)
+                else if (Type == (int)Core.Constants.PageType.Certificate)
                 {
                     dt.Rows[i]["Url"] = "Certificate.aspx";
                 }
-                else if (Type == (int)MenuContentType.Jobs)
+                else if (Type == (int)Core.Constants.PageType.Jobs)
                 {
                     dt.Rows[i]["Url"] = "Jobs.aspx";
                 }
-                else if (Type == (int)MenuContentType.ArticleSingle && dt.Rows[i]["Url"] + "" == "" && ContentID > 0)
+                else if (Type == (int)Core.Constants.PageType.Customize && dt.Rows[i]["Url"] + "" == "" && ContentID > 0)
                 {
                     dt.Rows[i]["Url"] = "Content-" + ContentID + ".aspx";
                 }

@@ -93,10 +93,10 @@ namespace SiteBuilder.Aspx
 			}
 			//导出的目录
 			string parentPath = new System.IO.DirectoryInfo(Server.MapPath("../../")).FullName;
-			if(!parentPath.EndsWith("\\")) {
+			if(!parentPath.EndsWith("\\") && !parentPath.EndsWith("/")) {
 				parentPath += "\\";
 			}
-			parentPath += "export\\";
+			parentPath += "export" + System.IO.Path.DirectorySeparatorChar;
 			string exportPath = parentPath + "w" + SiteID + "\\";
 			string filter = "/72ad,/aspnet_merge,/App_Code_C,/export,/logs/,/skin,/comdata,/ReStoreDemoData,/RECYCLER";
 			filter += ",/admin/FileManager,/admin/site/export.aspx,/admin/site/skin,.bat,sn.config";

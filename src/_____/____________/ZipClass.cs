@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace SharpZipLib
@@ -208,6 +208,7 @@ namespace SharpZipLib
 		/// <returns>是否压缩成功</returns>
 		public static bool Zip(string FileToZip,string ZipedFile,int CompressLevel,string Password)
 		{			
+			FileToZip = FileToZip.Replace('\\', Path.DirectorySeparatorChar);
 			if(Directory.Exists(FileToZip))
 			{
 				return ZipDir(FileToZip, ZipedFile , CompressLevel, Password);

@@ -144,6 +144,7 @@ namespace SiteBuilder.Core
                     htName["MenuID_1"] = menuID;
                     htName["SiteID_1"] = SiteID;
                     htName["Name"] = menuNames[i];
+                    lib.Insert("tbl_Menu_cn", htName);
                 }
 
                 CreateDefaultModules(SiteID, fIDProd);

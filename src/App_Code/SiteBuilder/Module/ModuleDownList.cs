@@ -154,7 +154,7 @@ namespace SiteBuilder.Modules
 
             if (Param_ClassID > 0)
             {
-                sqlCmnd += " AND " + dataAdapter.GetClassSql(dataAdapter.GetProductCls(Param_ClassID), Param_ClassID);
+                sqlCmnd += " AND " + dataAdapter.GetClassSql(dataAdapter.GetDownloadCls(Param_ClassID), Param_ClassID);
             }
 
             if (this.Param_ShowPager > 0)

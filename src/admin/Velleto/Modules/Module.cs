@@ -105,6 +105,13 @@ namespace SiteBuilder.Modules
             set { _ModuleInfo["SiteID"] = value; }
         }
         #endregion
+        public ModuleAbstract()
+        {
+        }
+        public ModuleAbstract(DataRow modleInfo)
+        {
+            Init(modleInfo);
+        }
         //初始化模块
         protected void Init(DataRow modleInfo)
         {

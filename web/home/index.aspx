@@ -1,0 +1,3 @@
+<%@ Page Language="C#" %>
+<% string PageTemplate = "index.html"; string PageLeftHtml = ""; %>
+<!-- #include file="page.inc" -->
