@@ -44,7 +44,9 @@ mono "$here/stubs/SmsGateway/bin/Debug/net48/SmsGateway.exe" --port "$sms_port" 
   --balance 100 --record "$run/sms-sent.txt" > "$run/sms.log" 2>&1 &
 echo $! > "$run/sms.pid"
 
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$root/web/" /socket=tcp:127.0.0.1:$((port + 1)) \
+# no file-change watching: the export copies the site (web.config included) into web/export/, which
+# would otherwise restart the application in the middle of the export
+MONO_IOMAP=all MONO_MANAGED_WATCHER=disabled fastcgi-mono-server4 /applications=/:"$root/web/" /socket=tcp:127.0.0.1:$((port + 1)) \
   /logfile="$run/fastcgi.log" > "$run/fastcgi.out" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 

@@ -13,7 +13,7 @@ namespace SiteBuilder.Tests
 {
     /// <summary>
     /// Starts the site with the README's start script on its own port, from a copy of web/ with its own database
-    /// and the test pages of tests/pages under /test/; stops it at the end.
+    /// and the test pages of tests/pages under /home/test/; stops it at the end.
     /// </summary>
     public class SiteFixture : IDisposable
     {
@@ -34,7 +34,7 @@ namespace SiteBuilder.Tests
             Root = Path.Combine(Path.GetTempPath(), "sitebuilder-test-" + Process.GetCurrentProcess().Id);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
             Copy(Path.Combine(Repo, "web"), Path.Combine(Root, "web"));
-            Copy(Path.Combine(Repo, "tests", "pages"), Path.Combine(Root, "web", "test"));
+            Copy(Path.Combine(Repo, "tests", "pages"), Path.Combine(Root, "web", "home", "test"));
             Port = FreePort();
             SmtpPort = FreePort();
             int smsPort = FreePort();
@@ -73,7 +73,7 @@ namespace SiteBuilder.Tests
             Directory.CreateDirectory(dest);
             foreach (string f in Directory.GetFiles(src))
             {
-                if (!f.EndsWith(".zip")) File.Copy(f, Path.Combine(dest, Path.GetFileName(f)));
+                if (!f.EndsWith(".zip")) File.Copy(f, Path.Combine(dest, Path.GetFileName(f)), true);
             }
             foreach (string d in Directory.GetDirectories(src))
             {
@@ -118,10 +118,10 @@ namespace SiteBuilder.Tests
             return body;
         }
 
-        /// <summary>Runs a job of the test page /test/call.aspx in a request of a fresh visitor.</summary>
+        /// <summary>Runs a job of the test page /home/test/call.aspx in a request of a fresh visitor.</summary>
         public string Call(string job, string query = "")
         {
-            return Get(NewClient(), "/test/call.aspx?job=" + job + query);
+            return Get(NewClient(), "/home/test/call.aspx?job=" + job + query);
         }
 
         /// <summary>Runs SQL on the site's database through the program's DbLib.</summary>

@@ -120,7 +120,7 @@ namespace SiteBuilder.Web
         {
             DataTable dt = GetCartProduct();
             DataSet ds = new DataSet();
-            ds.Tables.Add(dt);
+            ds.Tables.Add(dt.Copy());
 
             string result = ds.GetXml();
 

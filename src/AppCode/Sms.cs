@@ -16,12 +16,7 @@ namespace SiteBuilder.Web
         /// <summary>
         /// 网站基本信息
         /// </summary>
-        private static DataReaderEx SiteInfo;
-
-        static Sms()
-        {
-            SiteInfo = Common.GetSiteInfo();
-        }
+        private static DataReaderEx SiteInfo { get { return Common.GetSiteInfo(); } }
 
         public Sms()
         { }

@@ -209,7 +209,7 @@ namespace SiteBuilder.Aspx
 						ht[col.ColumnName] = dt.Rows[i][col];
 						if(col.DataType == typeof(string)) 
 						{
-							ht[col.ColumnName] = (dt.Rows[i][col] + "").Replace("'", "''");
+							ht[col.ColumnName] = dt.Rows[i][col] + "";
 						}
 						if(tablename == "tbl_Site" && col.ColumnName == "Skin") {
 							ht[col.ColumnName] = "default";
@@ -231,7 +231,7 @@ namespace SiteBuilder.Aspx
 						ht[col.ColumnName] = dtTmp.Rows[0][col];
 						if(col.DataType == typeof(string)) 
 						{
-							ht[col.ColumnName] = (dtTmp.Rows[0][col] + "").Replace("'", "''");
+							ht[col.ColumnName] = dtTmp.Rows[0][col] + "";
 						}
 						if(col.ColumnName.ToLower() == "skinid" || col.ColumnName.ToLower() == "skinname") {
 							ht[col.ColumnName] = "default";

@@ -27,8 +27,11 @@ namespace SharpZipLib
 			try
 			{
 				entry = new ZipEntry(Path.Combine(ParentFolderName,Path.GetFileName(FolderToZip)+"/"));				
-				s.PutNextEntry(entry);				
-				s.Flush();
+				if (entry.Name != "/")   //压缩根目录本身时没有目录条目
+				{
+					s.PutNextEntry(entry);
+					s.Flush();
+				}
 			
 				//先压缩文件，再递归压缩文件夹
 				filenames = Directory.GetFiles(FolderToZip);
