@@ -239,6 +239,15 @@ namespace SiteBuilder.Tests
         }
 
         [Fact]
+        public void SlidesModuleServesItsXml()
+        {
+            string xml = Site.Get(Site.NewClient(), "/home/LoadSlidesModuleXml.aspx?moduleId=3");
+            Assert.StartsWith("<data><channel><item><link>/</link><image>/comdata/1000/banner.gif</image><title>Slide one</title></item>", xml);
+            Assert.Contains("<autoPlayTime>3</autoPlayTime>", xml);
+            Assert.Contains("<titleFont>微软雅黑</titleFont></config></data>", xml);
+        }
+
+        [Fact]
         public void FlashBannerSizeComesFromTheSwfHeader()
         {
             Assert.Contains("<object width='550' height='400'", Site.Call("flash", "&w=550&h=400"));
