@@ -52,6 +52,7 @@ echo $! > "$run/fastcgi.pid"
 
 cat > "$run/nginx.conf" <<NGINX
 daemon off;
+user $(id -un) $(id -gn);
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;
 events {}
