@@ -56,7 +56,7 @@ namespace SiteBuilder.Web
         public static bool IsEmail(object o)
         {
             string input = o.ToString();
-            Regex r = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            Regex r = new Regex(@"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
             bool result = (r.IsMatch(input));
             return result;
         }
@@ -116,7 +116,8 @@ namespace SiteBuilder.Web
         /// <param name="sql">sql语句</param>
         public static bool IsSafeSql(string sql)
         {
-            sql = sql.ToLower();
+            //制表符、换行、括号及结尾都按空格处理
+            sql = Regex.Replace(sql.ToLower(), @"[\s(]", " ") + " ";
             string[] mismatchWords = "delete ,truncate ,update ,exec ,drop ,sp_,xp_,insert ,create ".Split(',');
             for (int i = 0; i < mismatchWords.Length; i++)
             {

@@ -46,6 +46,7 @@ namespace SiteBuilder.Tests
             Assert.Contains("用户名或密码错误", Site.Post(Site.NewClient(), "/admin/login.aspx", "UserName=admin&Password="));
             Assert.Contains("用户未生效", Site.Post(Site.NewClient(), "/admin/login.aspx", "UserName=locked&Password=demo888"));
             Assert.Contains("hello admin", Site.Get(Site.NewClient(), "/admin/login.aspx?msg=hello%20admin"));
+            Assert.Contains("a &lt; b &amp; c", Site.Get(Site.NewClient(), "/admin/login.aspx?msg=a%20%3C%20b%20%26%20c"));
             Site.Sql("update tbl_Site set Status = 0 where SiteID = 1000");
             try
             {
@@ -207,7 +208,7 @@ namespace SiteBuilder.Tests
             Assert.Contains("type=ModuleText\n", r);
             Assert.Contains("text=Text with 'quotes' & <b>tags</b>\n", r);
             Assert.Contains("showurl=" + Velleto.Common.Cryptography.MD5("index.aspx") + "\n", r);
-            Assert.Contains("renamed=Renamed\n", r);
+            Assert.Contains("renamed=Renamed\nresaved=" + Velleto.Common.Cryptography.MD5("index.aspx") + "\n", r);
             Assert.Contains("showurl=ALL_News\n", Site.Call("module", "&showurl=ALL_News"));
         }
 
@@ -215,6 +216,7 @@ namespace SiteBuilder.Tests
         public void CartAddsChangesRemovesAndClears()
         {
             HttpClient buyer = Site.NewClient();
+            Assert.Contains("count=0\nmoney=0\nroundtrip=:\n", Site.Get(buyer, "/home/test/call.aspx?job=cart"));
             Site.Get(buyer, "/home/test/call.aspx?job=cart&id=1&name=A&num=2&price=10.5");
             Site.Get(buyer, "/home/test/call.aspx?job=cart&id=2&name=B&num=1&price=3");
             string r = Site.Get(buyer, "/home/test/call.aspx?job=cart&id=1&name=A&num=3&price=10.5");

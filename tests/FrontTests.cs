@@ -195,6 +195,7 @@ namespace SiteBuilder.Tests
             Assert.Contains("ProductDetail-3.aspx", second);
             Assert.DoesNotContain("ProductDetail-5.aspx", second);
             Assert.Contains("DownDetail-1.aspx", second);
+            Assert.Contains("href='/3g/list.aspx?page=2&amp;job=wappager&amp;kw=x'", Site.Call("wappager", "&kw=x"));
         }
 
         [Fact]
@@ -218,6 +219,8 @@ namespace SiteBuilder.Tests
             Assert.Contains("charset=gb2312", html);
             Assert.Contains("/skin/default/skinsrc/style.css", html);
             Assert.DoesNotContain("{#", html);
+            // a page longer than one chunk of the response keeps its characters and placeholders
+            Assert.Equal("a" + new string('中', 40000) + "示例科技有限公司", Site.Call("filter"));
         }
 
         [Fact]
@@ -232,10 +235,12 @@ namespace SiteBuilder.Tests
         [Fact]
         public void DataAdapterReadsCertificatesAndSearchesProducts()
         {
-            string r = Site.Call("adapter", "&cert=3&keyword=" + System.Web.HttpUtility.UrlEncode("打印", SiteFixture.Gb2312));
+            string r = Site.Call("adapter", "&loadpage=index.aspx&cert=3&keyword=" + System.Web.HttpUtility.UrlEncode("打印", SiteFixture.Gb2312));
             Assert.Contains("certs=2,3\n", r);
             Assert.Contains("onecert=年度优秀企业奖\n", r);
             Assert.Contains("products=1\n", r);
+            // the limit counts the modules shown at the place, not those before them in the list
+            Assert.Contains("right2=2\n", r);
         }
 
         [Fact]

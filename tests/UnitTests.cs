@@ -44,7 +44,7 @@ namespace SiteBuilder.Tests
             string zip = Path.Combine(dir, "evil.zip");
             using (ZipOutputStream s = new ZipOutputStream(File.Create(zip)))
             {
-                foreach (string name in new[] { "../evil.txt", "good.txt" })
+                foreach (string name in new[] { "../evil.txt", "good.txt", "sub/deep.txt" })
                 {
                     s.PutNextEntry(new ZipEntry(name));
                     s.Write(new byte[] { 65 }, 0, 1);
@@ -52,8 +52,17 @@ namespace SiteBuilder.Tests
             }
             SharpZipLib.UnZipClass.UnZip(zip, Path.Combine(dir, "out"), "");
             Assert.True(File.Exists(Path.Combine(dir, "out", "good.txt")));
+            Assert.True(File.Exists(Path.Combine(dir, "out", "sub", "deep.txt")));
             Assert.False(File.Exists(Path.Combine(dir, "evil.txt")));
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void UnzipOfACorruptArchiveClosesItsStream()
+        {
+            MemoryStream notZip = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("this is not a zip archive at all"));
+            Assert.ThrowsAny<Exception>(() => SharpZipLib.UnZipClass.UnZip(notZip, NewFolder(), ""));
+            Assert.False(notZip.CanRead);
         }
 
         [Fact]
@@ -66,10 +75,12 @@ namespace SiteBuilder.Tests
             Assert.False(Validate.IsLetter("abc1"));
             Assert.True(Validate.IsEmail("user@mail.example"));
             Assert.False(Validate.IsEmail("user.mail.example"));
+            Assert.False(Validate.IsEmail("mail me at user@mail.example"));
             Assert.True(Validate.IsMobile("13800138000"));
             Assert.False(Validate.IsMobile("1380013800"));
             Assert.True(Validate.IsSafeSql("select * from tbl_Article"));
             Assert.False(Validate.IsSafeSql("1; drop table tbl_Site"));
+            Assert.False(Validate.IsSafeSql("select 1;\ndelete\nfrom tbl_Site"));
 
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/home/a.aspx", "id=12&name=O'Neil&bad=1x"), new HttpResponse(new StringWriter()));
             Assert.Equal("12", Validate.SafeRequest("id", true));
@@ -78,6 +89,27 @@ namespace SiteBuilder.Tests
             Exception ex = Assert.Throws<Exception>(() => Validate.SafeRequest("bad", true));
             Assert.Contains("参数 bad 的值非法", ex.Message);
             HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void WebRequestReadsTheAnswerInTheGivenEncoding()
+        {
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            System.Net.HttpListener server = new System.Net.HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Net.HttpListenerContext ctx = server.GetContext();
+                byte[] answer = SiteFixture.Gb2312.GetBytes("收到");
+                ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                ctx.Response.Close();
+            });
+            Assert.Equal("收到", Velleto.Common.Util.WebRequest(url, "POST", "gb2312", new byte[] { 65 }, null, null));
+            server.Stop();
         }
 
         [Fact]

@@ -144,7 +144,8 @@ namespace SiteBuilder.Web
             sr.Close();
 
             DataTable dt = CreateCartProduct();
-            for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
+            //空购物车的XML没有表
+            for (int i = 0; ds.Tables.Count > 0 && i < ds.Tables[0].Rows.Count; i++)
             {
                 DataRow dr = dt.NewRow();
                 dr["ProductID"] = Convert.ToInt32(ds.Tables[0].Rows[i]["ProductID"]);

@@ -37,8 +37,8 @@ namespace SiteBuilder.Web
 
             //Hashtable 是键值对的对应关系
             Hashtable ht = new Hashtable();
-            //发送什么内容(UrlEncode 是将字符串转化成URL编码)
-            ht["message"] = HttpUtility.UrlEncode(content, Encoding.GetEncoding("gb2312"));
+            //发送什么内容(合并参数时统一UrlEncode)
+            ht["message"] = content;
             //接受短信的号码
             ht["mobile"] = mobile;
 

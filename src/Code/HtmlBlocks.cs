@@ -181,7 +181,9 @@ namespace SiteBuilder.Web
             }
             html = html + "<script language='javascript' src='/share/floaters.js'></script>";
             html = html + "<script language='javascript' src='/home/IMPanel.aspx'></script>";
-            object result = Common.GetDbLib().ExecuteScalar("select Other from tbl_Counter where SiteID = " + this.SiteInfo.GetInt("SiteID"));
+            DbLib counterDb = Common.GetDbLib();
+            object result = counterDb.ExecuteScalar("select Other from tbl_Counter where SiteID = " + this.SiteInfo.GetInt("SiteID"));
+            counterDb.Close();
             string counterHtml = System.Convert.ToString(result);
             if ((counterHtml != "") && (counterHtml != null))
             {
@@ -503,6 +505,7 @@ namespace SiteBuilder.Web
         private System.IO.Stream _ResponseStream;
         private System.Text.Encoding _Enc;
         private Hashtable _NameValueCollection;
+        private MemoryStream _Cache = new MemoryStream();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ResponseFilter(Stream InputStream, Hashtable NameValueCollection)
@@ -570,12 +573,39 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Close()
         {
+            this.Flush();
             this._ResponseStream.Close();
         }
 
+        /// <summary>
+        /// 页面分块写入时先缓存，输出时整页替换，不截断双字节字符及占位符
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Flush()
         {
+            if (this._Cache.Length > 0)
+            {
+                string pattern = @"\{#\s*([^#\}]+)#\}";
+                string html = this._Enc.GetString(this._Cache.ToArray());
+                this._Cache.SetLength(0);
+                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                System.Text.RegularExpressions.MatchCollection matchs = regex.Matches(html);
+                if (matchs.Count > 0)
+                {
+                    for (int i = 0; i < matchs.Count; i++)
+                    {
+                        if (matchs[i].Success)
+                        {
+                            string oldValue = matchs[i].Groups[0].ToString().Trim();
+                            string key = matchs[i].Groups[1].ToString().Trim();
+                            html = html.Replace(oldValue, this._NameValueCollection[key] + "");
+                        }
+                    }
+                }
+                html = html.Replace("skinsrc", "/skin/" + Common.GetSkin() + "/skinsrc");
+                byte[] bytes = this._Enc.GetBytes(html);
+                this._ResponseStream.Write(bytes, 0, bytes.Length);
+            }
             this._ResponseStream.Flush();
         }
 
@@ -627,25 +657,7 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Write(byte[] buffer, int offset, int count)
         {
-            string pattern = @"\{#\s*([^#\}]+)#\}";
-            string html = this._Enc.GetString(buffer, offset, count);
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
-            System.Text.RegularExpressions.MatchCollection matchs = regex.Matches(html);
-            if (matchs.Count > 0)
-            {
-                for (int i = 0; i < matchs.Count; i++)
-                {
-                    if (matchs[i].Success)
-                    {
-                        string oldValue = matchs[i].Groups[0].ToString().Trim();
-                        string key = matchs[i].Groups[1].ToString().Trim();
-                        html = html.Replace(oldValue, this._NameValueCollection[key] + "");
-                    }
-                }
-            }
-            html = html.Replace("skinsrc", "/skin/" + Common.GetSkin() + "/skinsrc");
-            byte[] bytes = this._Enc.GetBytes(html);
-            this._ResponseStream.Write(bytes, 0, bytes.Length);
+            this._Cache.Write(buffer, offset, count);
         }
     }
 }

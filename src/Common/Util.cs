@@ -40,6 +40,9 @@ namespace Velleto.Common
 			}
 		}
 
+		//共用一个随机数发生器，连续调用时不会得到相同的串
+		private static Random random=new Random();
+
 		/// <summary>
 		/// 生成一个长度固定的由小写字母及数字组成的随机数
 		/// </summary>
@@ -47,11 +50,11 @@ namespace Velleto.Common
 		/// <returns>包含字母及数字的字符串</returns>
 		public static string GetRandomString(int len)
 		{
-			System.Random random=new Random();
 			StringBuilder sb=new StringBuilder();
 			for(int i=0;i<len;i++)
 			{
-				int num=random.Next(36);
+				int num;
+				lock(random) num=random.Next(36);
 				if(num<10)
 				{
 					sb.Append(num);
@@ -440,7 +443,7 @@ namespace Velleto.Common
 			if(data!=null)
 			{
 				byte[] responseData = webse.UploadData(Url,method,data);
-				return System.Text.Encoding.GetEncoding("utf-8").GetString(responseData);
+				return System.Text.Encoding.GetEncoding(TargetUrlEncoding).GetString(responseData);
 			}
 			else
 			{

@@ -58,7 +58,7 @@ namespace SiteBuilder.Aspx
 			}
 			if(Request["msg"] != null) 
 			{
-				lMessage.Text = Request["msg"];
+				lMessage.Text = HttpUtility.HtmlEncode(Request["msg"]);
 			}
 		}
 		public void DoLogout() 

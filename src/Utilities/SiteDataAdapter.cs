@@ -785,6 +785,7 @@ namespace SiteBuilder.Web
             {
                 LoadModules();
             }
+            int shown = 0; //已显示的模块数
             for (int i = 0; i < Modules.Count; i++)
             {
                 if (PositionList.Contains(Modules[i].Location.ToLower()))
@@ -794,7 +795,7 @@ namespace SiteBuilder.Web
                         continue;
                     }
                     sb.Append(GetModuleHtml(Modules[i]));
-                    if (MaxNum > 0 && i >= MaxNum - 1)
+                    if (MaxNum > 0 && ++shown >= MaxNum)
                     {
                         break;
                     }

@@ -60,8 +60,7 @@ namespace SmsGateway
                 }
                 else
                 {
-                    // the message comes url-encoded once more inside the query
-                    string message = HttpUtility.UrlDecode(q["message"] + "", Gb2312);
+                    string message = q["message"] + "";
                     balance--;
                     File.AppendAllText(opt["record"], DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + q["mobile"] + "\t" + message + "\n", Encoding.UTF8);
                     answer = "OK|" + balance;

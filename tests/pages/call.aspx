@@ -69,6 +69,7 @@ void Page_Load(object sender, EventArgs e)
         Response.Write("certs=" + da.GetCert(11, 0, 0, null).Count + "," + da.GetCert(0, 0, 0, null).Count + "\n");
         Response.Write("onecert=" + da.GetOneCert(Convert.ToInt32(Request["cert"])).GetString("Name") + "\n");
         Response.Write("products=" + da.GetProduct(0, 0, 0, Request["keyword"]).Count + "\n");
+        Response.Write("right2=" + System.Text.RegularExpressions.Regex.Matches(da.GetModulesHtml("Right", 2), "class='ModuleItem'").Count + "\n");
     }
     else if (job == "sitemgr")
     {
@@ -128,6 +129,7 @@ void Page_Load(object sender, EventArgs e)
         loaded.Title = "Renamed";
         loaded.Save(db);
         Response.Write("renamed=" + db.ExecuteScalar("select Title from tbl_Modules where ModuleID = " + id) + "\n");
+        Response.Write("resaved=" + db.ExecuteScalar("select ShowUrl from tbl_Modules where ModuleID = " + id) + "\n");
         db.ExecuteNonQuery("delete from tbl_Modules where ModuleID = " + id);
     }
     else if (job == "sms")
@@ -146,6 +148,16 @@ void Page_Load(object sender, EventArgs e)
         if (Request["user"] == null) Session.Remove("SysUserName");
         SiteBuilder.Web.SysAdmin.Security.CheckPerm(Request["perm"]);
         Response.Write("passed");
+    }
+    else if (job == "filter")
+    {
+        Response.Filter = new ResponseFilter(Response.Filter, new Hashtable());
+        Response.Write("a" + new string('\u4e2d', 40000) + "{#SiteName#}");
+        Response.Flush();
+    }
+    else if (job == "wappager")
+    {
+        Response.Write(new Pager(10, 5, 1, 30, "page") { IsWap = true }.GetPageList("/3g/list.aspx")[0]);
     }
     else if (job == "flash")
     {

@@ -259,7 +259,9 @@ namespace SiteBuilder.Modules
             }
             catch (System.Exception e)
             {
-                System.Web.HttpContext.Current.Response.Write(e.ToString());
+                //出错信息只记入日志，不输出到页面，也不再渲染
+                Common.WriteLog("ModuleNewsTop " + ModuleID + " 出错：" + e.ToString());
+                return "";
             }
 
             string ret = this.RenderAct(tpl, tpldata);

@@ -59,6 +59,7 @@ namespace SharpZipLib
 						}
 						else
 						{
+							Directory.CreateDirectory(Path.GetDirectoryName(name));   //压缩包里没有单独的文件夹条目时先建上级目录
 							fs = File.Create(name);
                         
 							int size = 2048;
@@ -84,13 +85,14 @@ namespace SharpZipLib
 			}
 			finally
 			{
+				//出错时也关闭各个流
 				if(stream!=null)
 				{
-					stream = null;			  
+					stream.Close();
 				}
 				if(fs!=null)
 				{
-					fs=null;
+					fs.Close();
 				}
 				if(entry!=null)
 				{
@@ -98,7 +100,7 @@ namespace SharpZipLib
 				}
 				if(zipStream!=null)
 				{
-					zipStream=null;
+					zipStream.Close();
 				}
 			}
 		}

@@ -200,7 +200,8 @@ namespace SiteBuilder.Modules
                     ModuleInfoBase.Remove(k);
                 }
             }
-            if (!(ModuleInfoBase["ShowUrl"] as string + "").StartsWith("ALL"))
+            //从数据库载入的模块已是MD5值，不再加密
+            if (!(ModuleInfoBase["ShowUrl"] as string + "").StartsWith("ALL") && !System.Text.RegularExpressions.Regex.IsMatch(ModuleInfoBase["ShowUrl"] as string + "", "^[0-9a-f]{32}$"))
             {
                 ModuleInfoBase["ShowUrl"] = Cryptography.MD5(ModuleInfoBase["ShowUrl"] as string + "");
             }

@@ -158,7 +158,7 @@ namespace Velleto.Db
             {
                 Parameters = "&" + Parameters;
             }
-            Parameters = Parameters.Replace("&", "&nbsp;");
+            Parameters = Parameters.Replace("&", "&amp;");
 
             if (BeginPage > PageNum)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Configuration;
 using System.Data;
 using System.Web;
@@ -27,7 +28,8 @@ namespace SiteBuilder.Web
 
         static Dictionary<string, DbLib> DicConn = new Dictionary<string,DbLib>();
 
-        static Dictionary<string, DataReaderEx> DicSiteInfo = new Dictionary<string, DataReaderEx>();
+        //多个请求同时读写，用线程安全的字典
+        static ConcurrentDictionary<string, DataReaderEx> DicSiteInfo = new ConcurrentDictionary<string, DataReaderEx>();
 
         public static bool SingleWeb = true;
         static string NeedVersion = "1.0";
@@ -84,7 +86,8 @@ namespace SiteBuilder.Web
             if (DicSiteInfo.ContainsKey(ip_key))
             {
                 DicSiteInfo[ip_key] = null;
-                DicSiteInfo.Remove(ip_key);
+                DataReaderEx removed;
+                DicSiteInfo.TryRemove(ip_key, out removed);
             }
         }
 
@@ -96,8 +99,12 @@ namespace SiteBuilder.Web
         {
             //语言.
 
+            //语言文件只加载一次，读写都锁住共用的文档
             string xmlLang = System.AppDomain.CurrentDomain.BaseDirectory + "/config/lang.config";
-            xml_dm.Load(xmlLang);
+            lock (xml_dm)
+            {
+                if (xml_dm.DocumentElement == null) xml_dm.Load(xmlLang);
+            }
 
             HttpRequest Request = HttpContext.Current.Request;
             HttpResponse Response = HttpContext.Current.Response;
@@ -328,10 +335,10 @@ namespace SiteBuilder.Web
                 skin = "" + Session["skin"];
             }
 
-            //用户指定模板，以queryString为准
+            //用户指定模板，以queryString为准，只取模板目录名
             if (Request["skin"] != null)
             {
-                skin = Request["skin"];
+                skin = Regex.Replace(Request["skin"], @"[^\w\-]", "");
                 Session["skin"] = skin;
             }
 
@@ -464,10 +471,10 @@ namespace SiteBuilder.Web
                 skin = "" + Session["wapskin"];
             }
 
-            //用户指定模板，以queryString为准
+            //用户指定模板，以queryString为准，只取模板目录名
             if (Request["wapskin"] != null)
             {
-                skin = Request["wapskin"];
+                skin = Regex.Replace(Request["wapskin"], @"[^\w\-]", "");
                 Session["wapskin"] = skin;
             }
 
@@ -832,7 +839,7 @@ namespace SiteBuilder.Web
         {
             string fileName = PostFile.FileName;
             fileName = fileName.ToLower();
-            fileName = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+            fileName = fileName.Substring(fileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
             //检查名称
             if (SaveBaseFileName != null)
@@ -1148,7 +1155,10 @@ namespace SiteBuilder.Web
 
                     try
                     {
-                        rtnstr += xml_dm.SelectSingleNode("/orders/language/" + arr_str[i]).Attributes[str_language].InnerXml;
+                        lock (xml_dm)
+                        {
+                            rtnstr += xml_dm.SelectSingleNode("/orders/language/" + arr_str[i]).Attributes[str_language].InnerXml;
+                        }
                     }
                     catch
                     {
