@@ -82,7 +82,7 @@ namespace SiteBuilder.Tests
             }
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

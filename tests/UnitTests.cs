@@ -94,10 +94,7 @@ namespace SiteBuilder.Tests
         [Fact]
         public void WebRequestReadsTheAnswerInTheGivenEncoding()
         {
-            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            string url = "http://127.0.0.1:" + SiteFixture.FreePort() + "/";
             System.Net.HttpListener server = new System.Net.HttpListener();
             server.Prefixes.Add(url);
             server.Start();
