@@ -47,30 +47,30 @@ namespace SiteBuilder.Web
             DataReaderEx reader = new DataReaderEx(data);
             while (reader.MoveNext())
             {
-                if ((reader.GetInt("PageType") == 9) && (reader.GetString("Content").Length > 0))
+                if ((reader.GetInt("PageType") == (int)Core.Constants.PageType.Histology) && (reader.GetString("Content").Length > 0))
                 {
                     context.Set<bool>("pHistology", true);
                 }
-                else if ((reader.GetInt("PageType") == 8) && (reader.GetString("Content").Length > 0))
+                else if ((reader.GetInt("PageType") == (int)Core.Constants.PageType.Culture) && (reader.GetString("Content").Length > 0))
                 {
                     context.Set<bool>("pCulture", true);
                 }
-                else if ((reader.GetInt("PageType") == 10) && (reader.GetString("Content").Length > 0))
+                else if ((reader.GetInt("PageType") == (int)Core.Constants.PageType.Growth) && (reader.GetString("Content").Length > 0))
                 {
                     context.Set<bool>("pGrowth", true);
                 }
-                else if ((reader.GetInt("PageType") == 13) && (reader.GetString("Content").Length > 0))
+                else if ((reader.GetInt("PageType") == (int)Core.Constants.PageType.Jobs) && (reader.GetString("Content").Length > 0))
                 {
                     context.Set<bool>("pJobs", true);
                 }
             }
-            object result = db.ExecuteScalar("select count(*) from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND CertType = " + 0xb);
+            object result = db.ExecuteScalar("select count(*) from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND CertType = " + (int)Core.Constants.PageType.Qualification);
             int count = Convert.ToInt32(result);
             if (count > 0)
             {
                 context.Set<bool>("pQualification", true);
             }
-            result = db.ExecuteScalar("select count(*) from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND CertType = " + 12);
+            result = db.ExecuteScalar("select count(*) from tbl_Cert " + Common.GetLeftByLang("tbl_Cert", "CertID", "CertID_1") + " where SiteID = " + this.SiteInfo.GetInt("SiteID") + " AND CertType = " + (int)Core.Constants.PageType.Certificate);
             count = Convert.ToInt32(result);
             if (count > 0)
             {
@@ -128,7 +128,7 @@ namespace SiteBuilder.Web
             if ((this.SiteInfo.GetInt("UseCustomFoot") == 1) && !Common.GetSkin().StartsWith("u_"))
             {
                 string where = "SiteID = " + this.SiteInfo.GetInt("SiteID");
-                where = where + " AND PageType = " + 0x33;
+                where = where + " AND PageType = " + (int)Core.Constants.PageType.Foot;
                 DbLib dbLib = Common.GetDbLib();
                 DataTable data = dbLib.GetData("select top 1 * from tbl_SinglePage " + Common.GetLeftByLang("tbl_SinglePage", "PageID", "PageID_1") + " where " + where);
                 dbLib.Close();
@@ -246,7 +246,7 @@ namespace SiteBuilder.Web
             if ((this.SiteInfo.GetInt("UseCustomTop") == 1) && !Common.GetSkin().StartsWith("u_"))
             {
                 string where = "SiteID = " + this.SiteInfo.GetInt("SiteID");
-                where = where + " AND PageType = " + 50;
+                where = where + " AND PageType = " + (int)Core.Constants.PageType.Top;
                 DataTable data = dao.GetData("select top 1 * from tbl_SinglePage" + Common.GetLeftByLang("tbl_SinglePage", "PageID", "PageID_1") + " where " + where);
                 DataReaderEx reader = new DataReaderEx(data);
                 if (reader.RowCount < 1)

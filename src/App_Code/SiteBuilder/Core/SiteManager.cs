@@ -132,7 +132,7 @@ namespace SiteBuilder.Core
                 ht["ParentID"] = 0;
                 ht["Target"] = "_self";
                 ht["IsShow"] = 1;
-                int[] menuTypes = new int[] { 1, 2, 3, 6, 5 };
+                int[] menuTypes = new int[] { (int)Constants.PageType.Home, (int)Constants.PageType.Product, (int)Constants.PageType.Article, (int)Constants.PageType.Intro, (int)Constants.PageType.GuestBook };
                 string[] menuNames = new string[] { "首页", "产品介绍", "新闻资讯", "关于我们", "客户留言" };
                 for (int i = 0; i < menuTypes.Length; i++)
                 {
