@@ -24,8 +24,7 @@ namespace SiteBuilder.Web
         {
             string input = o.ToString();
             Regex r = new Regex(@"^(\-)?[0-9]+(\.\d+)?$");
-            bool result = (r.IsMatch(input));
-            return result;
+            return r.IsMatch(input);
         }
 
         /// <summary> 
@@ -35,8 +34,7 @@ namespace SiteBuilder.Web
         {
             string strInput = input.ToString();
             Regex r = new Regex(patten);
-            bool result = r.IsMatch(strInput);
-            return result;
+            return r.IsMatch(strInput);
         }
 
         /// <summary>
@@ -46,8 +44,7 @@ namespace SiteBuilder.Web
         {
             string input = o.ToString();
             Regex r = new Regex(@"^[a-zA-Z]+$");
-            bool result = (r.IsMatch(input));
-            return result;
+            return r.IsMatch(input);
         }
 
         /// <summary>
@@ -57,8 +54,7 @@ namespace SiteBuilder.Web
         {
             string input = o.ToString();
             Regex r = new Regex(@"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
-            bool result = (r.IsMatch(input));
-            return result;
+            return r.IsMatch(input);
         }
 
         /// <summary>
@@ -68,8 +64,7 @@ namespace SiteBuilder.Web
         {
             string input = o.ToString();
             Regex r = new Regex(@"^[0-9]{11,12}$");
-            bool result = (r.IsMatch(input));
-            return result;
+            return r.IsMatch(input);
         }
 
         /// <summary>

@@ -287,8 +287,7 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ReplaceTemplateHtml(string html, bool TransLang)
         {
-            bool IsTrans = TransLang;
-            if (IsTrans && Common.GetCurrentLang() == "big5")
+            if (TransLang && Common.GetCurrentLang() == "big5")
             {
                 html = Velleto.Common.Iconv.Trans(html, 0);
             }
@@ -367,9 +366,8 @@ namespace SiteBuilder.Web
             }
 
             string fileName = Server.MapPath("../" + skinRoot + "/" + GetSkin() + "/" + TemplateFileName);
-            string template = Util.ReadFile(fileName);
 
-            return template;
+            return Util.ReadFile(fileName);
         }
 
         /// <summary>
@@ -495,9 +493,8 @@ namespace SiteBuilder.Web
             HttpServerUtility Server = HttpContext.Current.Server;
             //构建模板文件
             string fileName = Server.MapPath("/3g/3gskin/" + GetWapSkin() + "/" + TemplateFileName);
-            string template = Util.ReadFile(fileName);
 
-            return template;
+            return Util.ReadFile(fileName);
         }
 
 
@@ -624,8 +621,7 @@ namespace SiteBuilder.Web
 
             db.Close();
 
-            DataReaderEx reader = new DataReaderEx(dt1);
-            return reader;
+            return new DataReaderEx(dt1);
         }
 
         /// <summary>
@@ -722,8 +718,7 @@ namespace SiteBuilder.Web
             System.IO.StringWriter oWriter = new System.IO.StringWriter();
             System.Web.UI.HtmlTextWriter oHtmlTextWriter = new System.Web.UI.HtmlTextWriter(oWriter);
             ctl.RenderControl(oHtmlTextWriter);
-            string outString = oWriter.ToString();
-            return outString;
+            return oWriter.ToString();
         }
 
         /// <summary>
@@ -940,11 +935,9 @@ namespace SiteBuilder.Web
             {
                 StreamReader sr = new StreamReader(client.OpenRead(Url), Encoding.GetEncoding(TargetUrlEncoding));
 
-                string respValue = sr.ReadToEnd();
+                resp = sr.ReadToEnd();
 
                 sr.Close();
-
-                resp = respValue;
             }
 
 

@@ -122,9 +122,8 @@ namespace SiteBuilder.Web
             DataSet ds = new DataSet();
             ds.Tables.Add(dt.Copy());
 
-            string result = ds.GetXml();
 
-            return result;
+            return ds.GetXml();
         }
 
         /// <summary>

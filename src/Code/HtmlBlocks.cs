@@ -545,8 +545,7 @@ namespace SiteBuilder.Web
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                bool flag = true;
-                return flag;
+                return true;
             }
         }
 
@@ -555,8 +554,7 @@ namespace SiteBuilder.Web
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                bool flag = true;
-                return flag;
+                return true;
             }
         }
 
@@ -565,8 +563,7 @@ namespace SiteBuilder.Web
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                bool flag = true;
-                return flag;
+                return true;
             }
         }
 
@@ -614,8 +611,7 @@ namespace SiteBuilder.Web
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                long length = 0L;
-                return length;
+                return 0L;
             }
         }
 
@@ -624,8 +620,7 @@ namespace SiteBuilder.Web
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                long position = this._Position;
-                return position;
+                return this._Position;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
@@ -637,8 +632,7 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override long Seek(long offset, SeekOrigin origin)
         {
-            long position = this._ResponseStream.Seek(offset, origin);
-            return position;
+            return this._ResponseStream.Seek(offset, origin);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -650,8 +644,7 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int Read(byte[] buffer, int offset, int count)
         {
-            int read = this._ResponseStream.Read(buffer, offset, count);
-            return read;
+            return this._ResponseStream.Read(buffer, offset, count);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

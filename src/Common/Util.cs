@@ -111,8 +111,7 @@ namespace Velleto.Common
 		/// <returns>文件的内容</returns>
 		public static  string ReadFile(string path)
 		{
-			string reader = ReadFile(path,"gb2312");
-			return reader;
+			return ReadFile(path,"gb2312");
 		}
 
 		/// <summary>
@@ -437,7 +436,7 @@ namespace Velleto.Common
 		/// <returns>返回POST、GET的应答结果</returns>
 		public static string WebRequest(string Url,string method,string TargetUrlEncoding,byte[] data,string user,string password)
 		{
-			WebClient webse = (WebClient)new WebClient();
+			WebClient webse = new WebClient();
 			if(user!=null)
 				webse.Credentials   =   new   NetworkCredential(user,password);
 			if(data!=null)
@@ -562,9 +561,8 @@ namespace Velleto.Common
 			myproc.StartInfo.FileName =CommandFileName;
 			myproc.StartInfo.Arguments =Arguments;
 			myproc.Start();
-			string output = myproc.StandardOutput.ReadToEnd() + myproc.StandardError.ReadToEnd();
 
-			return output;
+			return myproc.StandardOutput.ReadToEnd() + myproc.StandardError.ReadToEnd();
 		}
 
 		#endregion

@@ -643,8 +643,7 @@ namespace SiteBuilder.Web
 
         public string GetLogoHtml()
         {
-            string tmpstr = GetLogoHtml(true);
-            return tmpstr;
+            return GetLogoHtml(true);
         }
         public string GetLogoHtml(bool HasLink)
         {
@@ -682,8 +681,7 @@ namespace SiteBuilder.Web
             {
                 imgtag = "../images/default_banner.gif";
             }
-            string tmpstr = "<a href='" + SiteInfo.GetString("BannerLink") + "'>" + Common.GetImageHtml(imgtag, BannerWidth) + "</a>";
-            return tmpstr;
+            return "<a href='" + SiteInfo.GetString("BannerLink") + "'>" + Common.GetImageHtml(imgtag, BannerWidth) + "</a>";
         }
 
         public string GetGBLink()

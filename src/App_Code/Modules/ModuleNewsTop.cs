@@ -264,8 +264,7 @@ namespace SiteBuilder.Modules
                 return "";
             }
 
-            string ret = this.RenderAct(tpl, tpldata);
-            return ret;
+            return this.RenderAct(tpl, tpldata);
         }
     }
 }

@@ -129,8 +129,7 @@ namespace SiteBuilder.Modules
             tpl.Set<string>("Param_Target", Param_Target);
             tpl.Set<SiteDataAdapter>("DataAdapter", dataAdapter);
 
-            string ret = this.RenderAct(tpl, tpldata);
-            return ret;
+            return this.RenderAct(tpl, tpldata);
         }
     }
 }

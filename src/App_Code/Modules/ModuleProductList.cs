@@ -204,8 +204,7 @@ namespace SiteBuilder.Modules
             tpl.Set<int>("Param_Step", Param_Step);
             tpl.Set<int>("Param_Height", Param_Height);
 
-            string ret2 = this.RenderAct(tpl, tpldata);
-            return ret2;
+            return this.RenderAct(tpl, tpldata);
         }
     }
 }

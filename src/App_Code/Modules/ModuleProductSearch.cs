@@ -79,8 +79,7 @@ namespace SiteBuilder.Modules
             tpl.Set<int>("Param_ShowMode", Param_ShowMode);
             tpl.Set<string>("CssFloat", Param_ShowMode > 0 ? "left" : "");
 
-            string ret = this.RenderAct(tpl, tpldata);
-            return ret;
+            return this.RenderAct(tpl, tpldata);
         }
     }
 }

@@ -55,8 +55,7 @@ namespace SiteBuilder.Modules
             OrderText = string.Format(OrderText, ShopCart.GetCartProduct().Rows.Count, ShopCart.CalMoney());
             context.Set<string>("OrderText", OrderText);
 
-            string result = RenderAct(context, tpldata);
-            return result;
+            return RenderAct(context, tpldata);
         }
     }
 }

@@ -17,8 +17,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_Width"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_Width"]);
             }
             set { ModuleInfo["Param_Width"] = value; }
         }
@@ -30,8 +29,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_Height"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_Height"]);
             }
             set { ModuleInfo["Param_Height"] = value; }
         }
@@ -43,8 +41,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_RoundCorner"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_RoundCorner"]);
             }
             set { ModuleInfo["Param_RoundCorner"] = value; }
         }
@@ -56,8 +53,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_AutoPlayTime"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_AutoPlayTime"]);
             }
             set { ModuleInfo["Param_AutoPlayTime"] = value; }
         }
@@ -69,8 +65,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_WindowOpen"] + "";
-                return result;
+                return ModuleInfo["Param_WindowOpen"] + "";
             }
             set { ModuleInfo["Param_WindowOpen"] = value; }
         }
@@ -82,8 +77,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_BtnSetMargin"] + "";
-                return result;
+                return ModuleInfo["Param_BtnSetMargin"] + "";
             }
             set { ModuleInfo["Param_BtnSetMargin"] = value; }
         }
@@ -95,8 +89,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_ChangImageMode"] + "";
-                return result;
+                return ModuleInfo["Param_ChangImageMode"] + "";
             }
             set { ModuleInfo["Param_ChangImageMode"] = value; }
         }
@@ -108,8 +101,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_IsShowBtn"] + "";
-                return result;
+                return ModuleInfo["Param_IsShowBtn"] + "";
             }
             set { ModuleInfo["Param_IsShowBtn"] = value; }
         }
@@ -121,8 +113,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_IsShowTitle"] + "";
-                return result;
+                return ModuleInfo["Param_IsShowTitle"] + "";
             }
             set { ModuleInfo["Param_IsShowTitle"] = value; }
         }
@@ -134,8 +125,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_ScaleMode"] + "";
-                return result;
+                return ModuleInfo["Param_ScaleMode"] + "";
             }
             set { ModuleInfo["Param_ScaleMode"] = value; }
         }
@@ -147,8 +137,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_Transform"] + "";
-                return result;
+                return ModuleInfo["Param_Transform"] + "";
             }
             set { ModuleInfo["Param_Transform"] = value; }
         }
@@ -160,8 +149,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_Slides"] + "";
-                return result;
+                return ModuleInfo["Param_Slides"] + "";
             }
             set { ModuleInfo["Param_Slides"] = value; }
         }
@@ -245,8 +233,7 @@ namespace SiteBuilder.Modules
             e += "<param name='wmode' value='transparent' />";
             e += "<param name='movie' value='/share/bcastr4.swf?xml=/home/LoadSlidesModuleXml.aspx?moduleId=" + ModuleID + "' /></object>";
             context.Set<string>("Slides", e);
-            string result = RenderAct(context, tpldata);
-            return result;
+            return RenderAct(context, tpldata);
         }
     }
 }

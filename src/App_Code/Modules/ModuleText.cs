@@ -14,8 +14,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_Text"] + "";
-                return result;
+                return ModuleInfo["Param_Text"] + "";
             }
             set { ModuleInfo["Param_Text"] = value; }
         }
@@ -27,8 +26,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result = ModuleInfo["Param_Text_en"] + "";
-                return result;
+                return ModuleInfo["Param_Text_en"] + "";
             }
             set { ModuleInfo["Param_Text_en"] = value; }
         }
@@ -73,8 +71,7 @@ namespace SiteBuilder.Modules
                 context.Set<string>("Param_Text", Param_Text);
             }
 
-            string result = RenderAct(context, tpldata);
-            return result;
+            return RenderAct(context, tpldata);
         }
     }
 }

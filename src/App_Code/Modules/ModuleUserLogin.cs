@@ -19,8 +19,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result= Convert.ToInt32("0"+ModuleInfo["Param_ShowMode"]);
-                return result;
+                return Convert.ToInt32("0"+ModuleInfo["Param_ShowMode"]);
             }
             set { ModuleInfo["Param_ShowMode"] = value; }
         }
@@ -59,8 +58,7 @@ namespace SiteBuilder.Modules
             context.Set<int>("Param_ShowMode",Param_ShowMode);
             context.Set<string>("CssFloat", Param_ShowMode > 0 ? "left" : "");
             
-            string result = RenderAct(context, tpldata);
-            return result;
+            return RenderAct(context, tpldata);
         }
     }
 }

@@ -15,8 +15,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string result=ModuleInfo["Param_Src"]+"";
-                return result;
+                return ModuleInfo["Param_Src"]+"";
             }
             set { ModuleInfo["Param_Src"] = value; }
         }
@@ -28,8 +27,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_Width"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_Width"]);
             }
             set { ModuleInfo["Param_Width"] = value; }
         }
@@ -38,8 +36,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int result = Convert.ToInt32("0" + ModuleInfo["Param_Height"]);
-                return result;
+                return Convert.ToInt32("0" + ModuleInfo["Param_Height"]);
             }
             set { ModuleInfo["Param_Height"] = value; }
         }
@@ -149,8 +146,7 @@ namespace SiteBuilder.Modules
 
             context.AddType("Common", typeof(Common));
             context.Set<string>("VideoStr", playerhtml);
-            string result = RenderAct(context, tpldata);
-            return result;
+            return RenderAct(context, tpldata);
         }
     }
 }

@@ -20,8 +20,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_Columns"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_Columns"]);
             }
             set
             {
@@ -38,8 +37,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_Type"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_Type"]);
             }
             set
             {
@@ -51,8 +49,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string s = this.ModuleInfo["Param_SubContainer"] + "";
-                return s;
+                return this.ModuleInfo["Param_SubContainer"] + "";
             }
             set
             {
@@ -131,8 +128,7 @@ namespace SiteBuilder.Modules
             context.Set("Containers", containers);
             #endregion
 
-            string retv = RenderAct(context, tpldata);
-            return retv;
+            return RenderAct(context, tpldata);
         }
     }
 }

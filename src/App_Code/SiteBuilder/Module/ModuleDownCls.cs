@@ -19,8 +19,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ClassID"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ClassID"]);
             }
             set
             {
@@ -35,8 +34,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowSub"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowSub"]);
             }
             set
             {
@@ -51,8 +49,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_SubExpend"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_SubExpend"]);
             }
             set
             {
@@ -102,8 +99,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string s = this.ModuleInfo["Param_Target"] + "";
-                return s;
+                return this.ModuleInfo["Param_Target"] + "";
             }
             set
             {
@@ -142,8 +138,7 @@ namespace SiteBuilder.Modules
             context.Set("Param_ShowSub", (this.Param_ShowSub>0));
             context.Set("Param_Target", this.Param_Target);
 
-            string retv = RenderAct(context, tpldata);
-            return retv;
+            return RenderAct(context, tpldata);
         }
 
     }

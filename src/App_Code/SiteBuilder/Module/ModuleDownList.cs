@@ -17,8 +17,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ClassID"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ClassID"]);
             }
             set
             {
@@ -33,8 +32,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_RepeatNum"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_RepeatNum"]);
             }
             set
             {
@@ -49,8 +47,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowNum"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowNum"]);
             }
             set
             {
@@ -65,8 +62,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowPager"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowPager"]);
             }
             set
             {
@@ -78,8 +74,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowMoreLink"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowMoreLink"]);
             }
             set
             {
@@ -91,8 +86,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                string s = this.ModuleInfo["Param_Target"] + "";
-                return s;
+                return this.ModuleInfo["Param_Target"] + "";
             }
             set
             {
@@ -104,8 +98,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowType"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowType"]);
             }
             set
             {
@@ -187,8 +180,7 @@ namespace SiteBuilder.Modules
             context.Set("MoreLinkUrl", moreLinkUrl);
             context.Set("Param_Target", this.Param_Target);
 
-            string retv = this.RenderAct(context, tpldata);
-            return retv;
+            return this.RenderAct(context, tpldata);
         }
     }
 }

@@ -18,8 +18,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowClass"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowClass"]);
             }
             set
             {
@@ -36,8 +35,7 @@ namespace SiteBuilder.Modules
         {
             get
             {
-                int i = Convert.ToInt32("0" + this.ModuleInfo["Param_ShowMode"]);
-                return i;
+                return Convert.ToInt32("0" + this.ModuleInfo["Param_ShowMode"]);
             }
             set
             {
@@ -73,8 +71,7 @@ namespace SiteBuilder.Modules
             context.Set("Param_ShowMode", this.Param_ShowMode);
             context.Set("CssFloat", this.Param_ShowMode > 0 ? "left" : "");
             
-            string retv = RenderAct(context, tpldata);
-            return retv;
+            return RenderAct(context, tpldata);
         }
 
     }

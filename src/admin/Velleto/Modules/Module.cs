@@ -164,7 +164,7 @@ namespace SiteBuilder.Modules
                 }
                 else
                 {
-                    builder.AppendFormat(" ", (int)c);
+                    builder.AppendFormat(" ", c);
                 }
             }
             return builder.ToString();

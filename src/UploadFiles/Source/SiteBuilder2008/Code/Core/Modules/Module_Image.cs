@@ -120,8 +120,7 @@ namespace SiteBuilder.Modules
             data.Set("DefaultBanner", strDefaultBanner);
             data.Set<string>("ImageStr", strImageStr);
             data.Set("Param_ExpandAttr", Param_ExpandAttr);
-            string strResult = this.RenderAct(data, tpldata);
-            return strResult;
+            return this.RenderAct(data, tpldata);
         }
     }
 }

@@ -63,8 +63,7 @@ namespace SiteBuilder.Modules
             data.Set("LinkList", dtData);
             data.Set("Param_RepeatNum", Param_RepeatNum);
             data.Set("Param_ShowMoreLink", Param_ShowMoreLink);
-            string strResult = this.RenderAct(data, tpldata);
-            return strResult;
+            return this.RenderAct(data, tpldata);
         }
     }
 }

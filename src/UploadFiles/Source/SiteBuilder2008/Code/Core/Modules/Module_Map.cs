@@ -58,8 +58,7 @@ namespace SiteBuilder.Modules
             ParserContext data = this.SetPublicTplVars(dataAdapter);
             data.AddType("Common", typeof(Common));
             data.Set<string>("MapStr", GetMapFrame());
-            string strResult = this.RenderAct(data, tpldata);
-            return strResult;
+            return this.RenderAct(data, tpldata);
         }
     }
 }
