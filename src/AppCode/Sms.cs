@@ -75,8 +75,8 @@ namespace SiteBuilder.Web
                 Client.Credentials = new NetworkCredential(user, password);//如果访问的网站需要账户验证
             if (data != null)
             {
-                byte[] bpospt = Client.UploadData(Url, method, data); // 接受返回信息
-                return Encoding.GetEncoding(TargetUrlEncoding).GetString(bpospt);
+                byte[] responseData = Client.UploadData(Url, method, data); // 接受返回信息
+                return Encoding.GetEncoding(TargetUrlEncoding).GetString(responseData);
             }
             else
             {

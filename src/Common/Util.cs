@@ -436,17 +436,17 @@ namespace Velleto.Common
 		/// <returns>返回POST、GET的应答结果</returns>
 		public static string WebRequest(string Url,string method,string TargetUrlEncoding,byte[] data,string user,string password)
 		{
-			WebClient webse = new WebClient();
+			WebClient client = new WebClient();
 			if(user!=null)
-				webse.Credentials   =   new   NetworkCredential(user,password);
+				client.Credentials   =   new   NetworkCredential(user,password);
 			if(data!=null)
 			{
-				byte[] responseData = webse.UploadData(Url,method,data);
+				byte[] responseData = client.UploadData(Url,method,data);
 				return System.Text.Encoding.GetEncoding(TargetUrlEncoding).GetString(responseData);
 			}
 			else
 			{
-				StreamReader sr = new StreamReader(webse.OpenRead(Url) , System.Text.Encoding.GetEncoding(TargetUrlEncoding));
+				StreamReader sr = new StreamReader(client.OpenRead(Url) , System.Text.Encoding.GetEncoding(TargetUrlEncoding));
 				string output = sr.ReadToEnd();
 				sr.Close();
 				return output;

@@ -184,13 +184,13 @@ namespace SiteBuilder.Modules
                 oders = " order by ProductID ASC ";
             }
 
-            DataTable newsdata = dataAdapter.DbFactory.GetData("select * from tbl_Product " + Common.GetLeftByLang("tbl_Product", "ProductID", "ProductID_1") + " where " + limit + oders, StartRow, ShowNum);
+            DataTable productData = dataAdapter.DbFactory.GetData("select * from tbl_Product " + Common.GetLeftByLang("tbl_Product", "ProductID", "ProductID_1") + " where " + limit + oders, StartRow, ShowNum);
 
             string MoreUrl = "ProductList-" + Param_ClassID + ".aspx";
 
             // 载入模板文件
             tpl.AddType("Common", typeof(Common));
-            tpl.Set<DataTable>("ProList", newsdata);
+            tpl.Set<DataTable>("ProList", productData);
             tpl.Set<int>("Param_ClassID", Param_ClassID);
             tpl.Set<int>("Param_RepeatNum", Param_RepeatNum);
             tpl.Set<int>("Param_ShowType", Param_ShowType);
