@@ -122,7 +122,6 @@ namespace SiteBuilder.Web
             DataSet ds = new DataSet();
             ds.Tables.Add(dt.Copy());
 
-
             return ds.GetXml();
         }
 
