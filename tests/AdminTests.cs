@@ -171,6 +171,7 @@ namespace SiteBuilder.Tests
             string modified = Site.Call("sitemgr", "&op=modify&id=2001");
             Assert.Contains("site=new2001.example,3,3120\n", modified);
             Assert.Contains("sn=SELREVIA.NET,0,2030-01-01\n", modified);
+            Assert.Contains("fields=new2001.example\n", modified);
             Assert.Contains("admin=|SysAdm\n", Site.Call("sitemgr", "&op=pass&id=2001"));
 
             foreach (string id in new[] { "2001", "2002" })
@@ -189,7 +190,8 @@ namespace SiteBuilder.Tests
             Site.Sql("delete from tbl_Links where LinkID = 1; insert into tbl_Links (LinkID, SiteID, Type, Url) values (1, 2999, 1, 'x')");
             try
             {
-                Assert.Contains("执行恢复数据时发生错误", Site.Call("restore"));
+                string failed = Site.Call("restore");
+                Assert.DoesNotContain("自动执行恢复数据成功", failed.Substring(failed.LastIndexOf("执行恢复数据时发生错误")));
             }
             finally
             {

@@ -13,15 +13,15 @@ namespace SiteBuilder.Web
         /// </summary>
         public static void DoRestore()
         {
-            DoUpdateData();
-            DoCopyFolder();
-            SaveNote(" \t自动执行恢复数据成功");
+            //两步都执行，都成功时才记录成功
+            if (DoUpdateData() & DoCopyFolder())
+                SaveNote(" \t自动执行恢复数据成功");
         }
 
         /// <summary>
-        /// 执行恢复数据
+        /// 执行恢复数据，出错时返回false
         /// </summary>
-        public static void DoUpdateData()
+        public static bool DoUpdateData()
         {
             DbLib db = Common.GetDbLib();
             //删除ID=1000的站点
@@ -32,10 +32,12 @@ namespace SiteBuilder.Web
                 Sql = Util.ReadFile(AppDomain.CurrentDomain.BaseDirectory + "ReStoreDemoData\\AutowebDemo.config");
                 db.ExecuteNonQuery(Sql);
                 db.Close();
+                return true;
             }
             catch (Exception ex)
             {
                 SaveNote("执行恢复数据时发生错误..." + ex.ToString());
+                return false;
             }
             finally
             {
@@ -45,9 +47,9 @@ namespace SiteBuilder.Web
         }
 
         /// <summary>
-        /// 复制文件
+        /// 复制文件，出错时返回false
         /// </summary>
-        public static void DoCopyFolder()
+        public static bool DoCopyFolder()
         {
             string Floder = AppDomain.CurrentDomain.BaseDirectory;
             if (!Floder.EndsWith("\\"))
@@ -61,10 +63,12 @@ namespace SiteBuilder.Web
             try
             {
                 Util.CopyFolder(Source, Target, true);
+                return true;
             }
             catch (Exception ex)
             {
                 SaveNote("复制文件出错:" + ex.Message);
+                return false;
             }
         }
 

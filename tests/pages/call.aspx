@@ -85,6 +85,7 @@ void Page_Load(object sender, EventArgs e)
             f["DomainName"] = "new" + id + ".example";
             f["fIDProd"] = 3120;
             SiteManager.ModifySite(id, f);
+            Response.Write("fields=" + f["DomainName"] + "\n");
         }
         else if (op == "pass")
         {

@@ -167,90 +167,96 @@ namespace SiteBuilder.Aspx
 			string providerXls  = "PROVIDER=Microsoft.Jet.OLEDB.4.0;DATA Source=" + dbpath + ";";
 			Velleto.Db.DbLib oledb = new Velleto.Db.DbLib(providerXls, "OleDbDriver");
 			oledb.Open();
-			//创建表
-			string tables_common = "tbl_SiteUser,tbl_SiteAdmin,tbl_Site,tbl_SinglePage,tbl_ProductClass,tbl_Product,tbl_PageConfig,tbl_Order,tbl_OnlineIM_Item,tbl_OnlineIM";
-			tables_common += ",tbl_Metier,tbl_Modules,tbl_Message,tbl_Menu,tbl_Links,tbl_DownClass,tbl_Down,tbl_Counter,tbl_Cert,tbl_ArticleClass,tbl_Article";
-			tables_common += ",Count_Year,Count_Visitor,Count_Site,Count_Month,Count_Local,Count_Browser,tbl_Skin";
-			tables_common += ",tbl_Site_en,tbl_Site_cn,tbl_SinglePage_en,tbl_SinglePage_cn,tbl_ProductClass_en,tbl_ProductClass_cn,tbl_Product_en,tbl_Product_cn";
-			tables_common += ",tbl_OnlineIM_Item_en,tbl_OnlineIM_Item_cn,tbl_Menu_en,tbl_Menu_cn,tbl_DownClass_en,tbl_DownClass_cn,tbl_Down_en,tbl_Down_cn";
-			tables_common += ",tbl_Cert_en,tbl_Cert_cn,tbl_ArticleClass_en,tbl_ArticleClass_cn,tbl_Article_en,tbl_Article_cn";
-			CreateTabel(tables_common, providerXls, oledb);
-			string[] tablelist;
-			tablelist = tables_common.Split(',');
-			foreach(string tablename in tablelist ) {
-				string SelectSql = "select top 1 * from " + tablename;
-				DataTable dt = db.GetData(SelectSql);
-				string SiteIdField = null;
-				foreach(DataColumn col in dt.Columns) {
-					if(col.ColumnName == "SiteID") {
-						SiteIdField = "SiteID";
-						break;
+			try
+			{
+				//创建表
+				string tables_common = "tbl_SiteUser,tbl_SiteAdmin,tbl_Site,tbl_SinglePage,tbl_ProductClass,tbl_Product,tbl_PageConfig,tbl_Order,tbl_OnlineIM_Item,tbl_OnlineIM";
+				tables_common += ",tbl_Metier,tbl_Modules,tbl_Message,tbl_Menu,tbl_Links,tbl_DownClass,tbl_Down,tbl_Counter,tbl_Cert,tbl_ArticleClass,tbl_Article";
+				tables_common += ",Count_Year,Count_Visitor,Count_Site,Count_Month,Count_Local,Count_Browser,tbl_Skin";
+				tables_common += ",tbl_Site_en,tbl_Site_cn,tbl_SinglePage_en,tbl_SinglePage_cn,tbl_ProductClass_en,tbl_ProductClass_cn,tbl_Product_en,tbl_Product_cn";
+				tables_common += ",tbl_OnlineIM_Item_en,tbl_OnlineIM_Item_cn,tbl_Menu_en,tbl_Menu_cn,tbl_DownClass_en,tbl_DownClass_cn,tbl_Down_en,tbl_Down_cn";
+				tables_common += ",tbl_Cert_en,tbl_Cert_cn,tbl_ArticleClass_en,tbl_ArticleClass_cn,tbl_Article_en,tbl_Article_cn";
+				CreateTabel(tables_common, providerXls, oledb);
+				string[] tablelist;
+				tablelist = tables_common.Split(',');
+				foreach(string tablename in tablelist ) {
+					string SelectSql = "select top 1 * from " + tablename;
+					DataTable dt = db.GetData(SelectSql);
+					string SiteIdField = null;
+					foreach(DataColumn col in dt.Columns) {
+						if(col.ColumnName == "SiteID") {
+							SiteIdField = "SiteID";
+							break;
+						}
+						if(col.ColumnName == "SiteID_1") {
+							SiteIdField = "SiteID_1";
+							break;
+						}
 					}
-					if(col.ColumnName == "SiteID_1") {
-						SiteIdField = "SiteID_1";
-						break;
+					if(SiteIdField != null) {
+						SelectSql = "select * from " + tablename + " where " + SiteIdField + " = " + SiteID;
+					}  else {
+						SelectSql = "select * from " + tablename;
 					}
-				}
-				if(SiteIdField != null) {
-					SelectSql = "select * from " + tablename + " where " + SiteIdField + " = " + SiteID;
-				}  else {
-					SelectSql = "select * from " + tablename;
-				}
-				if(tablename == "tbl_Skin") {
-					SelectSql = "select top 10 * from " + tablename + " where SkinID < 'C105' and SkinID <> '" + SiteInfo.GetString("Skin") + "' order by SkinID desc ";
-				}
-				dt = db.GetData(SelectSql);
-				oledb.ExecuteNonQuery("delete from " + tablename);
-				for(int i = 0; i < dt.Rows.Count; i++) 
-				{
-					Hashtable ht = new Hashtable();
-					foreach(DataColumn col in dt.Columns) 
+					if(tablename == "tbl_Skin") {
+						SelectSql = "select top 10 * from " + tablename + " where SkinID < 'C105' and SkinID <> '" + SiteInfo.GetString("Skin") + "' order by SkinID desc ";
+					}
+					dt = db.GetData(SelectSql);
+					oledb.ExecuteNonQuery("delete from " + tablename);
+					for(int i = 0; i < dt.Rows.Count; i++) 
 					{
-						ht[col.ColumnName] = dt.Rows[i][col];
-						if(col.DataType == typeof(string)) 
+						Hashtable ht = new Hashtable();
+						foreach(DataColumn col in dt.Columns) 
 						{
-							ht[col.ColumnName] = dt.Rows[i][col] + "";
-						}
-						if(tablename == "tbl_Site" && col.ColumnName == "Skin") {
-							ht[col.ColumnName] = "default";
-						}
-						if(tablename == "tbl_Site" && col.ColumnName == "fIDProd" && (ht[col.ColumnName] + "") == "3199") {
-							ht[col.ColumnName] = "3104";
-						}
-						if(tablename == "tbl_Site" && col.ColumnName == "SN") {
-							ht[col.ColumnName] = fSNProd;
-						}
-					}
-					oledb.Insert(tablename, ht);
-				}
-				if(tablename == "tbl_Skin") {
-					DataTable dtTmp = db.GetData("select * from tbl_Skin where SkinID = '" + SiteInfo.GetString("Skin") + "'");
-					System.Collections.Hashtable ht = new System.Collections.Hashtable();
-					foreach(DataColumn col in dtTmp.Columns) 
-					{
-						ht[col.ColumnName] = dtTmp.Rows[0][col];
-						if(col.DataType == typeof(string)) 
-						{
-							ht[col.ColumnName] = dtTmp.Rows[0][col] + "";
-						}
-						if(col.ColumnName.ToLower() == "skinid" || col.ColumnName.ToLower() == "skinname") {
-							ht[col.ColumnName] = "default";
-						}
-						if(col.ColumnName.ToLower() == "mark")
-						{
-							string SkinID = (dtTmp.Rows[0]["SkinID"] + "").Trim();
-							if(SkinID.CompareTo("C104") <= 0) {
-								ht[col.ColumnName] = Velleto.Common.Cryptography.RC2Encrypt("default_0");
-							}  else {
-								ht[col.ColumnName] = Velleto.Common.Cryptography.RC2Encrypt("default_1");
+							ht[col.ColumnName] = dt.Rows[i][col];
+							if(col.DataType == typeof(string)) 
+							{
+								ht[col.ColumnName] = dt.Rows[i][col] + "";
+							}
+							if(tablename == "tbl_Site" && col.ColumnName == "Skin") {
+								ht[col.ColumnName] = "default";
+							}
+							if(tablename == "tbl_Site" && col.ColumnName == "fIDProd" && (ht[col.ColumnName] + "") == "3199") {
+								ht[col.ColumnName] = "3104";
+							}
+							if(tablename == "tbl_Site" && col.ColumnName == "SN") {
+								ht[col.ColumnName] = fSNProd;
 							}
 						}
+						oledb.Insert(tablename, ht);
 					}
-					oledb.Insert(tablename, ht);
+					if(tablename == "tbl_Skin") {
+						DataTable dtTmp = db.GetData("select * from tbl_Skin where SkinID = '" + SiteInfo.GetString("Skin") + "'");
+						System.Collections.Hashtable ht = new System.Collections.Hashtable();
+						foreach(DataColumn col in dtTmp.Columns) 
+						{
+							ht[col.ColumnName] = dtTmp.Rows[0][col];
+							if(col.DataType == typeof(string)) 
+							{
+								ht[col.ColumnName] = dtTmp.Rows[0][col] + "";
+							}
+							if(col.ColumnName.ToLower() == "skinid" || col.ColumnName.ToLower() == "skinname") {
+								ht[col.ColumnName] = "default";
+							}
+							if(col.ColumnName.ToLower() == "mark")
+							{
+								string SkinID = (dtTmp.Rows[0]["SkinID"] + "").Trim();
+								if(SkinID.CompareTo("C104") <= 0) {
+									ht[col.ColumnName] = Velleto.Common.Cryptography.RC2Encrypt("default_0");
+								}  else {
+									ht[col.ColumnName] = Velleto.Common.Cryptography.RC2Encrypt("default_1");
+								}
+							}
+						}
+						oledb.Insert(tablename, ht);
+					}
 				}
+				oledb.ExecuteNonQuery("update tbl_site set DomainName = '',DemoSite=0");
 			}
-			oledb.ExecuteNonQuery("update tbl_site set DomainName = '',DemoSite=0");
-			oledb.Close();
+			finally
+			{
+				oledb.Close();
+			}
 		}
 
 		private void CreateTabel(string tables, string provider, Velleto.Db.DbLib oledb) 

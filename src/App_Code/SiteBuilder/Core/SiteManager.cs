@@ -139,7 +139,7 @@ namespace SiteBuilder.Core
                     ht["Type"] = menuTypes[i];
                     ht["ShowOrder"] = i + 1;
                     lib.Insert("tbl_Menu", ht);
-                    int menuID = Convert.ToInt32(lib.ExecuteScalar("select max(MenuID) from tbl_Menu"));
+                    int menuID = Convert.ToInt32(lib.ExecuteScalar("select max(MenuID) from tbl_Menu where SiteID = " + SiteID));
                     Hashtable htName = new Hashtable();
                     htName["MenuID_1"] = menuID;
                     htName["SiteID_1"] = SiteID;
@@ -456,7 +456,7 @@ namespace SiteBuilder.Core
                 siteType = "0";
             }
             string newSN = RandNum.CreRan("SELREVIA.NET", siteType, Convert.ToDateTime(dr["ExTime"]).ToString("yyyy-MM-dd"));
-            Fields.Clear();
+            Fields = new Hashtable();
             Fields["SN"] = newSN;
             lib.Update("tbl_Site", Fields, "SiteID = " + SiteID);
             lib.Close();
