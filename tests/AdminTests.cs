@@ -208,7 +208,7 @@ namespace SiteBuilder.Tests
         {
             string r = Site.Call("module", "&showurl=index.aspx");
             Assert.Contains("type=ModuleText\n", r);
-            Assert.Contains("text=Text with 'quotes' & <b>tags</b>\n", r);
+            Assert.Contains("text=Text with 'quotes' & <b>tags</b> ]]>\n", r);
             Assert.Contains("showurl=" + Velleto.Common.Cryptography.MD5("index.aspx") + "\n", r);
             Assert.Contains("renamed=Renamed\nresaved=" + Velleto.Common.Cryptography.MD5("index.aspx") + "\n", r);
             Assert.Contains("showurl=ALL_News\n", Site.Call("module", "&showurl=ALL_News"));

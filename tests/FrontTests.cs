@@ -160,6 +160,22 @@ namespace SiteBuilder.Tests
         }
 
         [Fact]
+        public void ImageAndVideoModulesPickTheirTagByExtension()
+        {
+            Site.Sql("update tbl_Modules set Params = replace(replace(Params, 'banner.gif', 'BANNER.SWF'), 'demo.flv', 'demo.rm') where ModuleID in (1, 17)");
+            try
+            {
+                string html = Index();
+                Assert.DoesNotContain("<image src='/comdata/1000/BANNER.SWF'", html);
+                Assert.Contains("<embed SRC='/comdata/1000/demo.rm'", html);
+            }
+            finally
+            {
+                Site.Sql("update tbl_Modules set Params = replace(replace(Params, 'BANNER.SWF', 'banner.gif'), 'demo.rm', 'demo.flv') where ModuleID in (1, 17)");
+            }
+        }
+
+        [Fact]
         public void ModulesShowOnlyPublishedAtTheirPagesAndPlaces()
         {
             string index = Index();
@@ -195,6 +211,16 @@ namespace SiteBuilder.Tests
             Assert.Contains("ProductDetail-3.aspx", second);
             Assert.DoesNotContain("ProductDetail-5.aspx", second);
             Assert.Contains("DownDetail-1.aspx", second);
+            Assert.Contains("NewsDetail-4.aspx", Index("?PageNo=x&loadpage=index.aspx"));
+            Site.Sql("update tbl_Modules set Params = replace(Params, 'ShowNum>' || char(60) || '![CDATA[2]', 'ShowNum>' || char(60) || '![CDATA[0]') where ModuleID in (4, 6, 7)");
+            try
+            {
+                Assert.Contains("<b>3</b>  条记录/<b>1</b> 页", Index());
+            }
+            finally
+            {
+                Site.Sql("update tbl_Modules set Params = replace(Params, 'ShowNum>' || char(60) || '![CDATA[0]', 'ShowNum>' || char(60) || '![CDATA[2]') where ModuleID in (4, 6, 7)");
+            }
             Assert.Contains("href='/3g/list.aspx?page=2&amp;job=wappager&amp;kw=x'", Site.Call("wappager", "&kw=x"));
         }
 

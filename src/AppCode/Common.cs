@@ -522,27 +522,30 @@ namespace SiteBuilder.Web
             Activa.LazyParser.ParserContext parseContext = new Activa.LazyParser.CSharpContext();
 
             DbLib db = GetDbLib();
-
-            SiteDataAdapter dataAdapter = new SiteDataAdapter(db);
-            parseContext.Set("DataAdapter", dataAdapter);
-
-            parseContext = ParseCommonTemplate(parseContext);
-
-            //调起文件
-            string templatecontent = "";
-            if (iswap)
+            try
             {
-                templatecontent = Common.GetWapTemplate(templatename);
+                SiteDataAdapter dataAdapter = new SiteDataAdapter(db);
+                parseContext.Set("DataAdapter", dataAdapter);
+
+                parseContext = ParseCommonTemplate(parseContext);
+
+                //调起文件
+                string templatecontent = "";
+                if (iswap)
+                {
+                    templatecontent = Common.GetWapTemplate(templatename);
+                }
+                else
+                {
+                    templatecontent = Common.GetTemplate(templatename);
+                }
+
+                return engine.Render(engine.Parse(templatecontent), parseContext);
             }
-            else
+            finally
             {
-                templatecontent = Common.GetTemplate(templatename);
+                db.Close();
             }
-
-            string htmlparseresult = engine.Render(engine.Parse(templatecontent), parseContext);
-            db.Close();
-
-            return htmlparseresult;
         }
 
         /// <summary>

@@ -174,7 +174,7 @@ namespace SiteBuilder.Modules
             int pageNo = 1;
             if (req["PageNo"] != "")
             {
-                pageNo = Convert.ToInt32("0" + req["PageNo"]);
+                int.TryParse(req["PageNo"], out pageNo);
             }
             if (pageNo < 1) pageNo = 1;
 
@@ -191,7 +191,7 @@ namespace SiteBuilder.Modules
             {
                 object cnt = dataAdapter.DbFactory.ExecuteScalar("select count(1) from tbl_Article " + Common.GetLeftByLang("tbl_Article", "ArticleID", "ArticleID_1") + " where " + where);
                 int cntNo = Convert.ToInt32(cnt);
-                int pageTotal = (int)Math.Ceiling((double)cntNo / (double)PageSize);
+                int pageTotal = PageSize > 0 ? (int)Math.Ceiling((double)cntNo / (double)PageSize) : 1;
 
                 Pager pager = new Pager();
                 string[] pinfo = pager.GetPageList("NewsList-" + this.Param_ClassID + ".aspx", "PageNo", 10, pageTotal, pageNo, "");

@@ -122,7 +122,7 @@ void Page_Load(object sender, EventArgs e)
         m.ShowUrl = Request["showurl"];
         m.Location = "Right";
         m.Publish = 0;
-        m.Param_Text = "Text with 'quotes' & <b>tags</b>";
+        m.Param_Text = "Text with 'quotes' & <b>tags</b> ]]>";
         m.Save(db);
         int id = Convert.ToInt32(db.ExecuteScalar("select max(ModuleID) from tbl_Modules"));
         ModuleAbstract loaded = ModuleFactory.CreateInstance(id);

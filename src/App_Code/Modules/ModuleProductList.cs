@@ -153,7 +153,7 @@ namespace SiteBuilder.Modules
             int enPageNo = 1;
             if (Request["PageNo"] != "")
             {
-                enPageNo = Convert.ToInt32("0" + Request["PageNo"]);
+                int.TryParse(Request["PageNo"], out enPageNo);
             }
             if (enPageNo < 1) enPageNo = 1;
             int ShowNum = this.Param_ShowNum;
@@ -171,7 +171,7 @@ namespace SiteBuilder.Modules
             {
                 object count = dataAdapter.DbFactory.ExecuteScalar("select count(1) from tbl_Product " + Common.GetLeftByLang("tbl_Product", "ProductID", "ProductID_1") + " where " + limit);
                 int RecordCount = Convert.ToInt32(count);
-                int PageMax = (int)Math.Ceiling((double)RecordCount / (double)ShowNum);
+                int PageMax = ShowNum > 0 ? (int)Math.Ceiling((double)RecordCount / (double)ShowNum) : 1;
 
                 Pager pager = new Pager();
                 string[] ret = pager.GetPageList("ProductList-" + this.Param_ClassID + ".aspx", "PageNo", 10, PageMax, enPageNo, "");

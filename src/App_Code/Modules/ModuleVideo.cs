@@ -106,7 +106,7 @@ namespace SiteBuilder.Modules
                 str += "<param name='CENTER' value='0'>";
                 str += "<param name='MAINTAINASPECT' value='0'>";
                 str += "<param name='BACKGROUNDCOLOR' value='#000000'>";
-                str += "<embed SRC type='audio/x-pn-realaudio-plugin' CONSOLE='Clip1' CONTROLS='ImageWindow' HEIGHT='" + this.Param_Height + "' WIDTH='" + this.Param_Width + "' AUTOSTART='true'>";
+                str += "<embed SRC='" + this.Param_Src + "' type='audio/x-pn-realaudio-plugin' CONSOLE='Clip1' CONTROLS='ImageWindow' HEIGHT='" + this.Param_Height + "' WIDTH='" + this.Param_Width + "' AUTOSTART='true'>";
                 str += "</object>";
             }
 

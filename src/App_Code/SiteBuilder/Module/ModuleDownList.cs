@@ -135,7 +135,7 @@ namespace SiteBuilder.Modules
 
             if (Request["PageNo"] != "")
             {
-                pageNo = Convert.ToInt32("0" + Request["PageNo"]);
+                int.TryParse(Request["PageNo"], out pageNo);
             }
 
             if (pageNo < 1) pageNo = 1;
@@ -155,7 +155,7 @@ namespace SiteBuilder.Modules
                 object _total = dataAdapter.DbFactory.ExecuteScalar("select count(1) from tbl_Down " + Common.GetLeftByLang("tbl_Down", "DownID", "DownID_1") + " where " + sqlCmnd);
                 int total = Convert.ToInt32(_total);
 
-                int pagecount = (int)Math.Ceiling((double)total / (double)pageSize);
+                int pagecount = pageSize > 0 ? (int)Math.Ceiling((double)total / (double)pageSize) : 1;
 
                 Pager p = new Pager();
                 string[] s = p.GetPageList("DownList-" + Param_ClassID + ".aspx", "PageNo", 10, pagecount, pageNo, "");

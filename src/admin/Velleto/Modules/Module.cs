@@ -178,7 +178,7 @@ namespace SiteBuilder.Modules
                 if (k.StartsWith("Param_"))
                 {
                     string key = k.Substring(6);
-                    s += "<" + key + "><![CDATA[" + ModuleInfo[k] + "]]></" + key + ">\r\n";
+                    s += "<" + key + "><![CDATA[" + (ModuleInfo[k] + "").Replace("]]>", "]]]]><![CDATA[>") + "]]></" + key + ">\r\n";
                 }
             }
             s += "</Params>";

@@ -48,15 +48,18 @@ namespace SiteBuilder.Modules
             string strImageStr = "";
             if (this.Param_Src != "")
             {
-                if (Param_Src.EndsWith(".swf")) 
+                if (Param_Src.ToLower().EndsWith(".swf")) 
                 {
                     try
                     {
                         FlashInfo objFlashInfo = null;
                         if (Param_Src.ToLower().StartsWith("http://") || Param_Src.ToLower().StartsWith("https://"))
                         {
-                            System.Net.WebClient client = new System.Net.WebClient();
-                            byte[] s = client.DownloadData(Param_Src);
+                            byte[] s;
+                            using (System.Net.WebClient client = new System.Net.WebClient())
+                            {
+                                s = client.DownloadData(Param_Src);
+                            }
                             System.IO.MemoryStream ms = new System.IO.MemoryStream(s);
                             objFlashInfo = new FlashInfo(ms);
                             ms.Close();
