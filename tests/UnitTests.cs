@@ -34,6 +34,9 @@ namespace SiteBuilder.Tests
             SharpZipLib.UnZipClass.UnZip(Path.Combine(dir, "one.zip"), Path.Combine(dir, "one"), "");
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(dir, "one", "a.txt")));
             Assert.False(SharpZipLib.ZipClass.Zip(Path.Combine(dir, "missing"), Path.Combine(dir, "none.zip"), 6, ""));
+            // outside a request too, as the demo restore copies
+            Velleto.Common.Util.CopyFolder(Path.Combine(dir, "site"), Path.Combine(dir, "copy"), true);
+            Assert.True(Directory.Exists(Path.Combine(dir, "copy")));
             Directory.Delete(dir, true);
         }
 
@@ -106,6 +109,29 @@ namespace SiteBuilder.Tests
                 ctx.Response.Close();
             });
             Assert.Equal("收到", Velleto.Common.Util.WebRequest(url, "POST", "gb2312", new byte[] { 65 }, null, null));
+            server.Stop();
+        }
+
+        [Fact]
+        public void SocketRequestSendsNoMoreThanItsBody()
+        {
+            System.Net.Sockets.TcpListener server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, SiteFixture.FreePort());
+            server.Start();
+            System.Threading.Tasks.Task<string> sent = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (System.Net.Sockets.TcpClient client = server.AcceptTcpClient())
+                {
+                    System.Threading.Thread.Sleep(300);
+                    byte[] buffer = new byte[4096];
+                    int size = client.GetStream().Read(buffer, 0, buffer.Length);
+                    byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n\r\nok");
+                    client.GetStream().Write(answer, 0, answer.Length);
+                    return System.Text.Encoding.ASCII.GetString(buffer, 0, size);
+                }
+            });
+            int port = ((System.Net.IPEndPoint)server.LocalEndpoint).Port;
+            Assert.EndsWith("ok", Velleto.Common.Util.SocketHttpRequest("127.0.0.1", port, "/", "POST", System.Text.Encoding.ASCII.GetBytes("a=1")));
+            Assert.EndsWith("\r\n\r\na=1", sent.Result);
             server.Stop();
         }
 

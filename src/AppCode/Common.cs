@@ -842,7 +842,7 @@ namespace SiteBuilder.Web
             //检查名称
             if (SaveBaseFileName != null)
             {
-                string Ext = fileName.Substring(fileName.LastIndexOf("."));
+                string Ext = fileName.LastIndexOf(".") > -1 ? fileName.Substring(fileName.LastIndexOf(".")) : "";
                 //带扩展名
                 fileName = SaveBaseFileName + Ext;
             }
@@ -915,36 +915,36 @@ namespace SiteBuilder.Web
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string WebRequest(string Url, string method, string TargetUrlEncoding, Byte[] data, string user, string password)
         {
-            System.Net.WebClient client = new System.Net.WebClient();
-
-            if (user != null)
+            using (System.Net.WebClient client = new System.Net.WebClient())
             {
-                client.Credentials = new NetworkCredential(user, password);
-            }
-
-            string resp = "";
-            if (data != null)
-            {
-                if (method.ToLower() == "post")
+                if (user != null)
                 {
-                    client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+                    client.Credentials = new NetworkCredential(user, password);
                 }
 
-                Byte[] pageData = client.UploadData(Url, method, data);
+                string resp = "";
+                if (data != null)
+                {
+                    if (method.ToLower() == "post")
+                    {
+                        client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+                    }
 
-                resp = Encoding.GetEncoding(TargetUrlEncoding).GetString(pageData);
+                    Byte[] pageData = client.UploadData(Url, method, data);
+
+                    resp = Encoding.GetEncoding(TargetUrlEncoding).GetString(pageData);
+                }
+                else
+                {
+                    using (StreamReader sr = new StreamReader(client.OpenRead(Url), Encoding.GetEncoding(TargetUrlEncoding)))
+                    {
+                        resp = sr.ReadToEnd();
+                    }
+                }
+
+
+                return resp;
             }
-            else
-            {
-                StreamReader sr = new StreamReader(client.OpenRead(Url), Encoding.GetEncoding(TargetUrlEncoding));
-
-                resp = sr.ReadToEnd();
-
-                sr.Close();
-            }
-
-
-            return resp;
         }
 
         /// <summary>

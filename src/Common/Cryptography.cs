@@ -48,14 +48,18 @@ namespace Velleto.Common
 
 		private static byte[] RC2Transform(byte[] data, bool encrypt)
 		{
-			RC2 rc2 = RC2.Create();
-			rc2.KeySize = RC2Key.Length * 8;
-			ICryptoTransform transform = encrypt ? rc2.CreateEncryptor(RC2Key, RC2IV) : rc2.CreateDecryptor(RC2Key, RC2IV);
-			MemoryStream ms = new MemoryStream();
-			CryptoStream cs = new CryptoStream(ms, transform, CryptoStreamMode.Write);
-			cs.Write(data, 0, data.Length);
-			cs.FlushFinalBlock();
-			return ms.ToArray();
+			using (RC2 rc2 = RC2.Create())
+			{
+				rc2.KeySize = RC2Key.Length * 8;
+				using (ICryptoTransform transform = encrypt ? rc2.CreateEncryptor(RC2Key, RC2IV) : rc2.CreateDecryptor(RC2Key, RC2IV))
+				using (MemoryStream ms = new MemoryStream())
+				using (CryptoStream cs = new CryptoStream(ms, transform, CryptoStreamMode.Write))
+				{
+					cs.Write(data, 0, data.Length);
+					cs.FlushFinalBlock();
+					return ms.ToArray();
+				}
+			}
 		}
 	}
 }

@@ -436,20 +436,22 @@ namespace Velleto.Common
 		/// <returns>返回POST、GET的应答结果</returns>
 		public static string WebRequest(string Url,string method,string TargetUrlEncoding,byte[] data,string user,string password)
 		{
-			WebClient client = new WebClient();
-			if(user!=null)
-				client.Credentials   =   new   NetworkCredential(user,password);
-			if(data!=null)
+			using(WebClient client = new WebClient())
 			{
-				byte[] responseData = client.UploadData(Url,method,data);
-				return System.Text.Encoding.GetEncoding(TargetUrlEncoding).GetString(responseData);
-			}
-			else
-			{
-				StreamReader sr = new StreamReader(client.OpenRead(Url) , System.Text.Encoding.GetEncoding(TargetUrlEncoding));
-				string output = sr.ReadToEnd();
-				sr.Close();
-				return output;
+				if(user!=null)
+					client.Credentials   =   new   NetworkCredential(user,password);
+				if(data!=null)
+				{
+					byte[] responseData = client.UploadData(Url,method,data);
+					return System.Text.Encoding.GetEncoding(TargetUrlEncoding).GetString(responseData);
+				}
+				else
+				{
+					using(StreamReader sr = new StreamReader(client.OpenRead(Url) , System.Text.Encoding.GetEncoding(TargetUrlEncoding)))
+					{
+						return sr.ReadToEnd();
+					}
+				}
 			}
 		}
 		#endregion
@@ -502,49 +504,52 @@ namespace Velleto.Common
 		{
 			// 第1步：使用参数Host和Port 创建套接字，并连接到服务器对方。
 			TcpClient client = new TcpClient(Host, Port);
-			client.SendTimeout = 1000;
-			client.ReceiveTimeout = 1000;
-
-
-			// 第2步：我们来构建 报文发送 要使用的字符串。
-			// 请求报文由三个部分组成：请求行、请求头和请求正文
-			Stream stream = client.GetStream();
-			string crlf = "\r\n";
-			string httpRequestString = Method + " " + Path + " HTTP/1.1" + crlf;
-			if(Method.ToLower() == "post")
+			try
 			{
-				httpRequestString += "Content-Type: application/x-www-form-urlencoded" + crlf;
-				httpRequestString += "Content-Length: " + data.Length + crlf;
+				client.SendTimeout = 1000;
+				client.ReceiveTimeout = 1000;
+
+
+				// 第2步：我们来构建 报文发送 要使用的字符串。
+				// 请求报文由三个部分组成：请求行、请求头和请求正文
+				Stream stream = client.GetStream();
+				string crlf = "\r\n";
+				string httpRequestString = Method + " " + Path + " HTTP/1.1" + crlf;
+				if(Method.ToLower() == "post")
+				{
+					httpRequestString += "Content-Type: application/x-www-form-urlencoded" + crlf;
+					httpRequestString += "Content-Length: " + data.Length + crlf;
+				}
+				httpRequestString += "Host: " + Host + crlf;
+				httpRequestString += "Connection: Close" + crlf ;
+				httpRequestString += crlf;  // 额外的CRLF，表示头的结束
+
+
+				// 第3步： 将报文请求行和头发送到对方。 此时对方响应了一个包含HTML文本的返回报文。
+				// 对方发给我方的既可能是ASCII编码、也有可能是Unicode编码，视很多因素而定，
+				//   所以，我们要以ASCII编码方式写入。更通用的作法是用TextWriter写入。
+				//   使用TextReader可以根据返回报文的编码格式读出内容，这里由于不知道对方的编码方式所以并没有使用TextReader
+				byte[] requestHeaderBytes = Encoding.ASCII.GetBytes(httpRequestString);
+				stream.Write(requestHeaderBytes, 0, requestHeaderBytes.Length);
+				if(data != null)
+				{
+					stream.Write(data,0,data.Length);
+				}
+
+				//// 第4步：响应报文处理
+				// 响应报文的头也是由许多“ 响应头: 值” 对组成的。
+				//   响应报文头从第0个开始，它的最后一个字节是0D，而0D 0A即CrLf表示头的信息结束了，下面是开始响应报文正文！
+				//   从2.0开始，可以用StreamReader.ReadToEnd轻易得到全部
+				StreamReader sr = new StreamReader(client.GetStream(), Encoding.GetEncoding("gb2312"));
+				string result = sr.ReadToEnd();
+				sr.Close();
+				return result;
 			}
-			httpRequestString += "Host: " + Host + crlf;
-			httpRequestString += "Connection: Close" + crlf ;
-			httpRequestString += crlf;  // 额外的CRLF，表示头的结束
-
-
-			// 第3步： 将报文请求行和头发送到对方。 此时对方响应了一个包含HTML文本的返回报文。
-			// 对方发给我方的既可能是ASCII编码、也有可能是Unicode编码，视很多因素而定，
-			//   所以，我们要以ASCII编码方式写入。更通用的作法是用TextWriter写入。
-			//   使用TextReader可以根据返回报文的编码格式读出内容，这里由于不知道对方的编码方式所以并没有使用TextReader
-			byte[] requestHeaderBytes = Encoding.ASCII.GetBytes(httpRequestString);
-			stream.Write(requestHeaderBytes, 0, requestHeaderBytes.Length);
-			if(data != null)
+			finally
 			{
-				stream.Write(data,0,data.Length);
-				byte[] httpRequestEnd = Encoding.ASCII.GetBytes(crlf);
-				stream.Write(httpRequestEnd,0,httpRequestEnd.Length);
-				stream.Write(httpRequestEnd,0,httpRequestEnd.Length);
+				// 第5步：关闭资源
+				client.Close();
 			}
-
-			//// 第4步：响应报文处理
-			// 响应报文的头也是由许多“ 响应头: 值” 对组成的。
-			//   响应报文头从第0个开始，它的最后一个字节是0D，而0D 0A即CrLf表示头的信息结束了，下面是开始响应报文正文！
-			//   从2.0开始，可以用StreamReader.ReadToEnd轻易得到全部
-			StreamReader sr = new StreamReader(client.GetStream(), Encoding.GetEncoding("gb2312"));
-			string result = sr.ReadToEnd();
-			sr.Close();
-			// 第5步：关闭资源
-			client.Close();
-			return result;
 		}
 		#endregion
 
@@ -562,7 +567,10 @@ namespace Velleto.Common
 			myproc.StartInfo.Arguments =Arguments;
 			myproc.Start();
 
-			return myproc.StandardOutput.ReadToEnd() + myproc.StandardError.ReadToEnd();
+			string output = myproc.StandardOutput.ReadToEnd() + myproc.StandardError.ReadToEnd();
+			myproc.WaitForExit();
+			myproc.Close();
+			return output;
 		}
 
 		#endregion
@@ -653,7 +661,6 @@ namespace Velleto.Common
 		/// <param name="ExcludeStr">排除字符串,如果文件名或路径包含则排除,以","号进行分隔排除的字符串</param>
 		public static void CopyFolder(string Src,string Dest, bool OverWrite,string ExcludeStr)
 		{
-			System.Web.HttpResponse Response = System.Web.HttpContext.Current.Response;
 			if(IsExclude(Src,ExcludeStr))return;
 			if(Directory.Exists(Src))
 			{

@@ -117,10 +117,15 @@ namespace SharpZipLib
 			s.SetLevel(CompressLevel); //压缩级别 0-9
 			s.Password =Password; //Zip密码
 
-			res = ZipDir(FolderToZip,s,"");
-
-			s.Finish();
-			s.Close();
+			try
+			{
+				res = ZipDir(FolderToZip,s,"");
+			}
+			finally
+			{
+				s.Finish();
+				s.Close();
+			}
 
 			return res;
 		}	

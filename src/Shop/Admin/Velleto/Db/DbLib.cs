@@ -67,21 +67,30 @@ namespace Velleto.Db
         /// </summary>
         public DataTable GetData(string sql, int offset, int num)
         {
-            DbDataAdapter adapter = _Factory.CreateDataAdapter();
-            adapter.SelectCommand = CreateCommand(sql, null);
-            DataSet ds = new DataSet();
-            adapter.Fill(ds, offset, num, "Table");
-            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable("Table");
+            using (DbCommand cmd = CreateCommand(sql, null))
+            using (DbDataAdapter adapter = _Factory.CreateDataAdapter())
+            {
+                adapter.SelectCommand = cmd;
+                DataSet ds = new DataSet();
+                adapter.Fill(ds, offset, num, "Table");
+                return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable("Table");
+            }
         }
 
         public int ExecuteNonQuery(string sql)
         {
-            return CreateCommand(sql, null).ExecuteNonQuery();
+            using (DbCommand cmd = CreateCommand(sql, null))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
 
         public object ExecuteScalar(string sql)
         {
-            return CreateCommand(sql, null).ExecuteScalar();
+            using (DbCommand cmd = CreateCommand(sql, null))
+            {
+                return cmd.ExecuteScalar();
+            }
         }
 
         /// <summary>
@@ -97,7 +106,10 @@ namespace Velleto.Db
                 cols += (i > 0 ? "," : "") + "[" + de.Key + "]";
                 pars += (i > 0 ? "," : "") + "@p" + i++;
             }
-            return CreateCommand("insert into " + table + " (" + cols + ") values (" + pars + ")", values).ExecuteNonQuery();
+            using (DbCommand cmd = CreateCommand("insert into " + table + " (" + cols + ") values (" + pars + ")", values))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -111,7 +123,10 @@ namespace Velleto.Db
             {
                 sets += (i > 0 ? "," : "") + "[" + de.Key + "] = @p" + i++;
             }
-            return CreateCommand("update " + table + " set " + sets + " where " + where, values).ExecuteNonQuery();
+            using (DbCommand cmd = CreateCommand("update " + table + " set " + sets + " where " + where, values))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
     }
 }
